@@ -90,6 +90,9 @@ public class GameAreaMultiPlayer : MonoBehaviour {
     /// 0 menu, 1 playing, 2 paused, 3 round ended, 4 round starting, 8 setup after Play.
     /// </summary>
     public int gameState = 0;
+    public const int STATE_GAMEPLAY = (int)GameState.Running;
+    public const int STATE_INTRO = (int)GameState.AboutToStart;
+    public const int STATE_ENDLESS = (int)GameState.ExtraMoves;
     
     // pause panel
     public GameObject PanelPause;

@@ -178,6 +178,35 @@ public class GlobalVars {
 	public static int[] MISSIONSET_REWARD_MAGICPOINTS = new int[] {300, 600, 900, 1200, 1500, 1800, 2100, 2400, 2700, 3000, 4000, 5000, 6000, 7000, 8000};
 	
 	
+	// board directions (a tile's fallDirection)
+	public const int UP = 1;
+	public const int RIGHT = 2;
+	public const int DOWN = 3;
+	public const int LEFT = 4;
+	
+	// tile types: colours 1 to TILE_COLOR_AMOUNT, then the specials
+	public const int TILE_COLOR_AMOUNT = 7;
+	public const int TILE_TYPE_SPECIAL_QUESTION_MARK = 20;
+	public const int TILE_TYPE_BONUS_SPECIAL_TILE = 30;
+	public const int TILE_TYPE_BOMB_ANIM = 41;
+	public const int TILE_TYPE_STAR_ANIM = 51;
+	public const int TILE_TYPE_LINE_ANIM = 61;
+	
+	// special mode icons
+	public const int SPECIAL_ICON_BOMB = 1;
+	public const int SPECIAL_ICON_STAR = 2;
+	public const int SPECIAL_ICON_LINE = 3;
+	public const int SPECIAL_ICON_DOUBLEPOINTS = 4;
+	
+	// bonus shapes
+	public const int BONUSSHAPE_L = 1;
+	public const int BONUSSHAPE_T = 2;
+	public const int BONUSSHAPE_X = 3;
+	
+	// depth of the marble board (its colliders)
+	public const float COLLIDERMARBLE_Z = 18.0f;
+	
+	
 	// time	
 	public static int TIME_SPECIAL_DOUBLEPOINTS = 5;
 	public static int TIME_SPECIAL_SPELL_BW = 5;	

@@ -41,7 +41,7 @@ namespace UnityEngine
 		{
 			objects.Add(go);
 		}
-		internal static IEnumerable<GameObject> AllObjects() { return objects.Where(o => !o.destroyed).ToList(); }
+		public static IEnumerable<GameObject> AllObjects() { return objects.Where(o => !o.destroyed).ToList(); }
 		internal static IEnumerable<GameObject> Roots() { return objects.Where(o => !o.destroyed && o.transform.parent == null).ToList(); }
 
 		/// <summary>Loads a scene now: destroys the old one (but objects kept on load), builds the new one
