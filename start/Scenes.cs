@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using static Start.SceneBuilder;
 
@@ -10,20 +11,22 @@ namespace Start
 	/// </summary>
 	public static partial class Scenes
 	{
-		/// <summary>Builds the named scene; false when it has no description yet.</summary>
+		/// <summary>Builds the named scene from its description, the method Build_NAME of this class
+		/// (one file each); false when it has none yet.</summary>
 		public static bool Build(string name)
 		{
-			switch (name)
-			{
-				case "intro": Intro(); return true;
-				default: return false;
-			}
+			MethodInfo m = typeof(Scenes).GetMethod("Build_" + name, BindingFlags.Static | BindingFlags.NonPublic);
+			if (m == null) return false;
+			m.Invoke(null, null);
+			return true;
 		}
 
-		/// <summary>Each board of the scene as rows of marble types, as the screen shows them.</summary>
+		/// <summary>Each board in the scene as rows of marble types, as the screen shows them: what the
+		/// methods Boards_NAME of this class give for the loaded scene.</summary>
 		public static IEnumerable<string> Boards()
 		{
-			yield break;
+			MethodInfo m = typeof(Scenes).GetMethod("Boards_" + Application.loadedLevelName, BindingFlags.Static | BindingFlags.NonPublic);
+			return m == null ? new string[0] : (IEnumerable<string>)m.Invoke(null, null);
 		}
 
 		static TweenAlpha Tween(string name, GameObject receiver, string callWhenFinished, float duration)
@@ -36,7 +39,7 @@ namespace Start
 			return t;
 		}
 
-		static void Intro()
+		static void Build_intro()
 		{
 			GameObject uiRoot = Blank("UI Root");
 			Add<UIRoot>(uiRoot);

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using Start;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	/// <summary>A fresh player on an empty save folder of its own, driven through the start's host.</summary>
+	public abstract class GameTest : IDisposable
+	{
+		protected readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+		protected Host Host;
+
+		protected Host Boot(int width = 320, int height = 480, string scene = "intro")
+		{
+			Host = new Host(width, height, SaveFolder, 1);
+			Host.Load(scene);
+			return Host;
+		}
+
+		protected static T Saved<T>(string tag) { return ES2.Load<T>(tag); }
+
+		/// <summary>No script threw while the test ran.</summary>
+		protected static void NoErrors() { Assert.Empty(Engine.Errors); }
+
+		public virtual void Dispose()
+		{
+			if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
+		}
+	}
+}
