@@ -1,9 +1,13 @@
 namespace Start
 {
-	/// <summary>The stand-in servers the game talks to, run on this machine.</summary>
+	/// <summary>The stand-in game server, run on this machine; GlobalVars.SERVER_URL points at it.</summary>
 	public static class Servers
 	{
-		public static void Start() { }
-		public static void Stop() { }
+		public static void Start()
+		{
+			GameServer.ReceiptIssuedPaid = GoogleIAB.WasIssuedPaid;
+			GlobalVars.SERVER_URL = GameServer.Start();
+		}
+		public static void Stop() { GameServer.Stop(); }
 	}
 }

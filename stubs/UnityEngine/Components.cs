@@ -102,7 +102,13 @@ namespace UnityEngine
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
+		Color[] pixels;
 		public bool LoadImage(byte[] data) { return data != null && data.Length > 0; }
+		public Color[] GetPixels() { return pixels ?? (pixels = new Color[width * height]); }
+		public Color[] GetPixels(int x, int y, int w, int h) { return new Color[w * h]; }
+		public void SetPixels(Color[] colors) { pixels = colors; }
+		public void SetPixels(int x, int y, int w, int h, Color[] colors) { }
+		public void Apply() { }
 	}
 
 	public class Material : Object
@@ -124,9 +130,13 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer { }
 
+	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum Space { World, Self }
+
 	public class AnimationClip : Object
 	{
 		public float length = 0.5f;
+		public WrapMode wrapMode;
 	}
 
 	public class AnimationState
@@ -189,6 +199,7 @@ namespace UnityEngine
 		public float duration = 1f;
 		public bool loop;
 		public bool playOnAwake = true;
+		public bool enableEmission = true;
 		float playedAt = float.NegativeInfinity;
 		bool playing;
 		public bool isPlaying { get { return playing && (loop || Time.time - playedAt < duration); } }

@@ -30,6 +30,7 @@ namespace UnityEngine
 		/// <summary>Clears every object and all engine state (a fresh player).</summary>
 		public static void Reset()
 		{
+			foreach (GameObject go in objects.Where(o => !o.destroyed && o.transform.parent == null).ToList()) DestroyNow(go);
 			objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); Errors.Clear();
 			pendingLevel = null; loading = false; Quit = false;
 			Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll();
