@@ -89,6 +89,10 @@ namespace UnityEngine
 		public void Translate(Vector3 v) { localPosition += v; }
 		public void Translate(float x, float y, float z) { localPosition += new Vector3(x, y, z); }
 		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
+		public void Rotate(Vector3 euler, Space relativeTo)
+		{
+			if (relativeTo == Space.Self) Rotate(euler); else rotation = Quaternion.Euler(euler) * rotation;
+		}
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 	}
 }
