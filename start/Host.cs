@@ -50,6 +50,8 @@ namespace Start
 		public void Click(string obj, string method = null)
 		{
 			GameObject go = Find(obj) ?? throw new ArgumentException("no object " + obj);
+			UIButton button = go.GetComponent<UIButton>();
+			if (method == null && button != null && !button.isEnabled) { Step(); return; }
 			go.SendMessage(method ?? "OnClick", null, SendMessageOptions.DontRequireReceiver);
 			Step();
 		}
@@ -87,7 +89,7 @@ namespace Start
 		public List<string> Labels()
 		{
 			return Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<UILabel>())
-				.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => l.name + ": " + l.text).ToList();
+				.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => l.name + ": " + l.text.Replace("\n", "|")).ToList();
 		}
 
 		public string Show()

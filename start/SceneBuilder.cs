@@ -28,6 +28,14 @@ namespace Start
 			return go;
 		}
 
+		/// <summary>A prefab (kept out of play; its copies are live), blank unless said otherwise.</summary>
+		public static GameObject Prefab(string name, bool blank = true)
+		{
+			GameObject go = Engine.Prefab(name);
+			go.blank = blank;
+			return go;
+		}
+
 		public static T Add<T>(GameObject go) where T : Component { return go.AddComponent<T>(); }
 
 		/// <summary>A button as NGUI has it: clicking sends the method to the target.</summary>

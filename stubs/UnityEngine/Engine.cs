@@ -61,6 +61,12 @@ namespace UnityEngine
 			foreach (GameObject go in Roots()) if (go.activeInHierarchy) Activated(go);
 		}
 
+		/// <summary>A prefab of the scene: an object kept out of play, to be copied by Instantiate.</summary>
+		public static GameObject Prefab(string name)
+		{
+			return new GameObject(name) { prefab = true };
+		}
+
 		internal static void RequestLevel(string name) { pendingLevel = name; }
 
 		internal static void ComponentAdded(Component c)
@@ -220,7 +226,7 @@ namespace UnityEngine
 				case null: return Time.frameCount > co.resumeFrame;
 				case WaitForSeconds _: return Time.time >= co.resumeAt;
 				case Coroutine inner: return inner.done;
-				case WWW www: return www.isDone;
+				case WWW www: www.WaitDone(); return www.isDone;
 				default: return Time.frameCount > co.resumeFrame;
 			}
 		}

@@ -122,6 +122,8 @@ namespace UnityEngine
 		/// <summary>A placeholder for scene content: Find gives a blank child and GetComponent of an
 		/// engine or UI type a blank component.</summary>
 		public bool blank;
+		/// <summary>A prefab: kept out of play (never active); its copies are.</summary>
+		internal bool prefab;
 		public Transform transform { get; private set; }
 		public int layer;
 		public string tag = "Untagged";
@@ -153,7 +155,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (destroyed || !activeSelfValue) return false;
+				if (destroyed || prefab || !activeSelfValue) return false;
 				Transform p = transform.parent;
 				return p == null || p.gameObject.activeInHierarchy;
 			}

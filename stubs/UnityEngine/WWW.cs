@@ -42,6 +42,9 @@ namespace UnityEngine
 		}
 
 		public bool isDone { get { return task.IsCompleted; } }
+		/// <summary>Frames here run faster than real time: a coroutine waiting on the request lets it
+		/// finish within its frame, as a local request would on a phone.</summary>
+		internal void WaitDone() { task.Wait(TimeSpan.FromSeconds(15)); }
 		public float progress { get { return isDone ? 1f : 0f; } }
 		public Texture2D texture { get { return new Texture2D(bytes.Length > 0 ? 50 : 8, bytes.Length > 0 ? 50 : 8) { name = url }; } }
 		public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? ""); }
