@@ -518,7 +518,7 @@ public class MainMenu : MonoBehaviour
     
     /// <summary>
     /// Invoked by name through the popup's yes action set in deleteDataClicked, which is why it may
-    /// look unused. It reloads the intro scene so nothing in memory outlives the wiped preferences.
+    /// look unused. It reloads the intro scene so nothing in memory outlives the wiped save.
     /// </summary>
     private void deleteAllData()
     {
@@ -526,6 +526,7 @@ public class MainMenu : MonoBehaviour
         flurryParams.Add ("Level", _scriptLevelManager.generalLevel.ToString ());
         Plugin.sendFlurry ("Delete_Data", flurryParams);
 		PlayerPrefs.DeleteAll();
+		ES2.DeleteDefaultFolder();
 		Application.LoadLevel("intro");
     }
 

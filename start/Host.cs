@@ -36,13 +36,20 @@ namespace Start
 		public void Step() { Engine.Step(FrameTime); }
 		public void Wait(float seconds) { Engine.Run(seconds, FrameTime); }
 
-		/// <summary>Finds an object by name or path, the active one first.</summary>
+		/// <summary>Finds an object by name or by the end of its path ("shopItem003/button-buy"), the
+		/// active one first.</summary>
 		public static GameObject Find(string name)
 		{
-			GameObject go = GameObject.Find(name);
-			if (go != null) return go;
-			string last = name.Substring(name.LastIndexOf('/') + 1);
-			return Engine.AllObjects().Where(g => g.name == last).OrderBy(g => g.activeInHierarchy ? 0 : 1).FirstOrDefault();
+			string[] parts = name.Split('/');
+			return Engine.AllObjects().Where(g => EndsWith(g.transform, parts))
+				.OrderBy(g => g.activeInHierarchy ? 0 : 1).FirstOrDefault();
+		}
+
+		static bool EndsWith(Transform t, string[] parts)
+		{
+			for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+				if (t == null || t.name != parts[i]) return false;
+			return true;
 		}
 
 		/// <summary>Calls a handler as a button would: the method on the object, or the object's own
@@ -89,7 +96,14 @@ namespace Start
 		public List<string> Labels()
 		{
 			return Engine.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<UILabel>())
-				.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => l.name + ": " + l.text.Replace("\n", "|")).ToList();
+				.Where(l => l.enabled && !string.IsNullOrEmpty(l.text)).Select(l => LabelPath(l.transform) + ": " + l.text.Replace("\n", "|")).ToList();
+		}
+
+		/// <summary>The label's name, under its parent's name when the parent is not a root.</summary>
+		static string LabelPath(Transform t)
+		{
+			Transform p = t.parent;
+			return p == null || p.parent == null ? t.name : p.name + "/" + t.name;
 		}
 
 		public string Show()

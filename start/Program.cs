@@ -35,7 +35,8 @@ namespace Start
 				string line;
 				while (!Engine.Quit && (line = Console.ReadLine()) != null)
 				{
-					Console.Write(host.Command(line));
+					try { Console.Write(host.Command(line)); }
+					catch (Exception e) when (e is ArgumentException || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("error: " + e.Message); }
 					foreach (string s in host.UnbuiltScenes) Console.WriteLine("scene not built yet: " + s);
 					host.UnbuiltScenes.Clear();
 				}

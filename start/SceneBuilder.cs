@@ -61,6 +61,7 @@ namespace Start
 				if (t == typeof(string)) f.SetValue(script, "");
 				else if (t.IsArray && (t.GetElementType() == typeof(GameObject) || IsStandIn(t.GetElementType()) || t.GetElementType().IsPrimitive))
 					f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t == typeof(GameObject) && f.Name.Contains("Prefab")) f.SetValue(script, Prefab(f.Name));
 				else if (t == typeof(GameObject)) f.SetValue(script, Blank(f.Name, holder));
 				else if (t == typeof(Transform)) f.SetValue(script, Blank(f.Name, holder).transform);
 				else if (typeof(Component).IsAssignableFrom(t) && IsStandIn(t)) f.SetValue(script, Blank(f.Name, holder).GetComponent(t));

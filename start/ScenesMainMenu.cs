@@ -75,6 +75,10 @@ namespace Start
 			Add<UILocalize>(menu.txtSelectedLanguage);
 			menu.sliderVolumeFX = Add<UISlider>(Blank("sliderVolumeFX", menu.PanelSettings));
 			menu.sliderVolumeMusic = Add<UISlider>(Blank("sliderVolumeMusic", menu.PanelSettings));
+			foreach (string f in new[] { "txtProfileStats1", "txtProfileStats2", "txtProfileStats3" })
+				typeof(MainMenu).GetField(f).SetValue(menu, Blank(f, menu.PanelStatistics));
+			menu.txtProfileCurrentLevel = Add<UILabel>(Blank("txtProfileCurrentLevel", menu.PanelStatistics));
+			menu.txtProfileCurrentPoints = Add<UILabel>(Blank("txtProfileCurrentPoints", menu.PanelStatistics));
 			menu.popupRate = Blank("popupRate", uiRoot, false);
 			menu.popupLevelUp = Blank("popupLevelUp", uiRoot, false);
 			menu.PanelConnecting = Blank("PanelConnecting", uiRoot, false);
@@ -90,6 +94,12 @@ namespace Start
 			shop.shopGrid1 = Blank("shopGrid1", menu.PanelShop);
 			shop.shopGrid2 = Blank("shopGrid2", menu.PanelShop);
 			shop.popupNoGems = Blank("popupNoGems", uiRoot, false);
+			shop.popupNoGemsLabelGemAmount = Add<UILabel>(Blank("txt-gem-amount", shop.popupNoGems));
+			GameObject noGemsBuy = Blank("button-buy", shop.popupNoGems);
+			Add<UIButton>(noGemsBuy);
+			shop.popupNoGemsButtonBuy = Add<btnGeneral>(noGemsBuy);
+			shop.popupNoGemsButtonBuy.type = 1;
+			shop.popupNoGemsLabelButtonBuy = Add<UILabel>(Blank("txt-price", noGemsBuy));
 			shop.txtGems = Blank("txtGems", uiRoot);
 			shop.PanelConnecting = menu.PanelConnecting;
 			menu.shopGrid1 = shop.shopGrid1;
@@ -105,6 +115,8 @@ namespace Start
 			level.popupLevelUp = menu.popupLevelUp;
 			level.txtCurrentLevel = Add<UILabel>(Blank("txtCurrentLevel", uiRoot));
 			level.txtMagicPoints = Add<UILabel>(Blank("txtMagicPoints", uiRoot));
+			level.txtMagicPointsStatistics = Add<UILabel>(Blank("txtMagicPointsStatistics", menu.PanelStatistics));
+			level.txtCurrentLevelStatistics = Add<UILabel>(Blank("txtCurrentLevelStatistics", menu.PanelStatistics));
 
 			FillBlanks(menu);
 			FillBlanks(server);

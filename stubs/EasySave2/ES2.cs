@@ -10,8 +10,7 @@ public static class ES2
 {
 	/// <summary>The folder that holds the save file.</summary>
 	public static string Folder = Path.Combine(Path.GetTempPath(), "es2");
-	public const string FileName = "save.txt";
-	static string FilePath { get { return Path.Combine(Folder, FileName); } }
+	static string FilePath { get { return Path.Combine(Folder, "save.txt"); } }
 
 	static Dictionary<string, string[]> Read()
 	{
@@ -40,12 +39,16 @@ public static class ES2
 
 	public static bool Exists(string tag) { return Read().ContainsKey(tag); }
 
-	/// <summary>Deletes a tag, or the whole save when given the save file's name.</summary>
 	public static void Delete(string tag)
 	{
-		if (tag == FileName) { if (File.Exists(FilePath)) File.Delete(FilePath); return; }
 		Dictionary<string, string[]> data = Read();
 		if (data.Remove(tag)) Write(data);
+	}
+
+	/// <summary>Deletes every saved value (the save folder).</summary>
+	public static void DeleteDefaultFolder()
+	{
+		if (Directory.Exists(Folder)) Directory.Delete(Folder, true);
 	}
 
 	/// <summary>Every tag with its value as text (the start's show command).</summary>

@@ -49,14 +49,13 @@ namespace UnityEngine
 				foreach (Component c in go.components) RemapFields(c, map);
 			copy.name = source.name + "(Clone)";
 			copy.transform.SetParentRaw(null);
-			Engine.Register(copy);
 			Engine.Activated(copy);
 			return original is GameObject ? copy : (Object)map[original];
 		}
 
 		static GameObject Copy(GameObject source, Dictionary<object, object> map)
 		{
-			var go = new GameObject(source.name, false);
+			var go = new GameObject(source.name, true);
 			go.layer = source.layer; go.tag = source.tag; go.activeSelfValue = source.activeSelfValue; go.blank = source.blank;
 			map[source] = go;
 			foreach (Component c in source.components)
