@@ -29,7 +29,8 @@ public class GameObjectPool : IPool<GameObject> {
 	
 	public void Return(GameObject objectToPool) {
 		objectToPool.SetActive(false);
-		pooled.Push(objectToPool);
+		// MultiplayerPlayer.deleteVisibleTiles returns some tiles twice; keep one of each.
+		if (!pooled.Contains(objectToPool)) pooled.Push(objectToPool);
 	}
 	
 	public void CopyTo(GameObject[] array) {

@@ -124,9 +124,11 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer { }
 
+	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 	public class AnimationClip : Object
 	{
 		public float length = 0.5f;
+		public WrapMode wrapMode;
 	}
 
 	public class AnimationState
@@ -189,6 +191,7 @@ namespace UnityEngine
 		public float duration = 1f;
 		public bool loop;
 		public bool playOnAwake = true;
+		public bool enableEmission = true;
 		float playedAt = float.NegativeInfinity;
 		bool playing;
 		public bool isPlaying { get { return playing && (loop || Time.time - playedAt < duration); } }
