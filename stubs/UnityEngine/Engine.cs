@@ -40,6 +40,7 @@ namespace UnityEngine
 		internal static void Register(GameObject go)
 		{
 			objects.Add(go);
+			behaviours.AddRange(go.components.OfType<MonoBehaviour>()); // a copy's scripts (Instantiate)
 		}
 		public static IEnumerable<GameObject> AllObjects() { return objects.Where(o => !o.destroyed).ToList(); }
 		internal static IEnumerable<GameObject> Roots() { return objects.Where(o => !o.destroyed && o.transform.parent == null).ToList(); }

@@ -49,7 +49,7 @@ namespace UnityEngine
 				foreach (Component c in go.components) RemapFields(c, map);
 			copy.name = source.name + "(Clone)";
 			copy.transform.SetParentRaw(null);
-			Engine.Register(copy);
+			foreach (GameObject go in map.Values.OfType<GameObject>()) Engine.Register(go);
 			Engine.Activated(copy);
 			return original is GameObject ? copy : (Object)map[original];
 		}
