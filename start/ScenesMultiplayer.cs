@@ -51,9 +51,8 @@ namespace Start
 			area.PanelWinner = Blank("PanelWinner", ui, false);
 			area.labelWinner = Add<UILabel>(Blank("labelWinner", area.PanelWinner));
 
-			// Tile prefabs (inactive, out of play) shared by the 2- and 4-player pools.
-			GameObject prefabs = Obj("TilePrefabs");
-			GameObject[] tilePrefabs = TileTypes.Select(t => TilePrefab(t, prefabs)).ToArray();
+			// Tile prefabs (out of play) shared by the 2- and 4-player pools.
+			GameObject[] tilePrefabs = TileTypes.Select(TilePrefab).ToArray();
 			area.tilepool2Players = Pool("TilePool2Players", tilePrefabs);
 			area.tilepool4Players = Pool("TilePool4Players", tilePrefabs);
 
@@ -129,9 +128,9 @@ namespace Start
 			return b;
 		}
 
-		static GameObject TilePrefab(int type, GameObject parent)
+		static GameObject TilePrefab(int type)
 		{
-			GameObject go = Obj("marble" + type, parent, false);
+			GameObject go = Prefab("marble" + type, false);
 			go.layer = type < 20 ? 10 : 11;
 			Tile tile = Add<Tile>(go);
 			tile.tileType = type;
