@@ -49,13 +49,14 @@ namespace UnityEngine
 				foreach (Component c in go.components) RemapFields(c, map);
 			copy.name = source.name + "(Clone)";
 			copy.transform.SetParentRaw(null);
+			foreach (GameObject go in map.Values.OfType<GameObject>()) Engine.Register(go);
 			Engine.Activated(copy);
 			return original is GameObject ? copy : (Object)map[original];
 		}
 
 		static GameObject Copy(GameObject source, Dictionary<object, object> map)
 		{
-			var go = new GameObject(source.name, true);
+			var go = new GameObject(source.name, false);
 			go.layer = source.layer; go.tag = source.tag; go.activeSelfValue = source.activeSelfValue; go.blank = source.blank;
 			map[source] = go;
 			foreach (Component c in source.components)
