@@ -10,7 +10,7 @@ namespace Tests
 		{
 			Boot(640, 960);
 			Host.Wait(4f);
-			Assert.Contains("btnGerman: German", Host.Labels());
+			Assert.Contains("GroupLanguageSelection/btnGerman: German", Host.Labels());
 			Assert.Equal(10000, Saved<int>("generalGems"));
 			Assert.Equal(105, Saved<int>("generalDevice"));
 			Assert.Equal("HD", Saved<string>("generalUIPrefix"));
@@ -25,7 +25,7 @@ namespace Tests
 			// a later start skips the picker
 			Boot(640, 960);
 			Host.Wait(4f);
-			Assert.DoesNotContain("btnGerman: German", Host.Labels());
+			Assert.DoesNotContain("GroupLanguageSelection/btnGerman: German", Host.Labels());
 			Assert.Equal("MainMenuNew", Host.Scene);
 		}
 	}

@@ -46,7 +46,7 @@ namespace Tests
 			Assert.Equal(0, area.Player2_Score);
 			Host.Wait(34f);
 			Assert.Equal(1, area.Player1_RoundWins);
-			Assert.Contains("labelWinner: Player 1 wins!", Host.Labels());
+			Assert.Contains("PanelWinner/labelWinner: Player 1 wins!", Host.Labels());
 			Host.Wait(5f);
 			Host.Click("btnHome");
 			Host.Wait(1f);
@@ -65,7 +65,7 @@ namespace Tests
 			area.increaseScore(2, 30);
 			Host.Wait(15f);
 			Assert.Equal(1, area.Player2_RoundWins);
-			Assert.Contains("labelWinner: Player 2 wins!", Host.Labels());
+			Assert.Contains("PanelWinner/labelWinner: Player 2 wins!", Host.Labels());
 			NoErrors();
 		}
 
