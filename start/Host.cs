@@ -131,11 +131,12 @@ namespace Start
 				case "touch": Touch(F(1), F(2)); break;
 				case "drag": Drag(F(1), F(2), F(3), F(4)); break;
 				case "back": Back(); break;
+				case "slide": Find(a[1]).GetComponent<UISlider>().sliderValue = F(2); Step(); break;
 				case "pause": Engine.ApplicationPause(true); Step(); break;
 				case "resume": Engine.ApplicationPause(false); Step(); break;
 				case "quit": Engine.ApplicationQuit(); break;
 				case "show": return Show();
-				default: return "commands: wait S | click OBJECT [METHOD] | touch X Y | drag X1 Y1 X2 Y2 | back | pause | resume | show | quit\n";
+				default: return "commands: wait S | click OBJECT [METHOD] | slide OBJECT VALUE | touch X Y | drag X1 Y1 X2 Y2 | back | pause | resume | show | quit\n";
 			}
 			return "";
 		}

@@ -75,6 +75,8 @@ namespace Start
 			Add<UILocalize>(menu.txtSelectedLanguage);
 			menu.sliderVolumeFX = Add<UISlider>(Blank("sliderVolumeFX", menu.PanelSettings));
 			menu.sliderVolumeMusic = Add<UISlider>(Blank("sliderVolumeMusic", menu.PanelSettings));
+			menu.checkboxEveryplay = Add<UICheckbox>(Blank("checkboxEveryplay", menu.PanelSettings));
+			menu.checkboxRenewAmulets = Add<UICheckbox>(Blank("checkboxRenewAmulets", menu.PanelSettings));
 			foreach (string f in new[] { "txtProfileStats1", "txtProfileStats2", "txtProfileStats3" })
 				typeof(MainMenu).GetField(f).SetValue(menu, Blank(f, menu.PanelStatistics));
 			menu.txtProfileCurrentLevel = Add<UILabel>(Blank("txtProfileCurrentLevel", menu.PanelStatistics));

@@ -64,6 +64,7 @@ public class UISlider : MonoBehaviour
 public class UICheckbox : MonoBehaviour
 {
 	public bool isChecked = true;
+	void OnClick() { isChecked = !isChecked; }
 }
 
 public class UIGrid : MonoBehaviour
