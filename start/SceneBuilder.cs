@@ -28,6 +28,14 @@ namespace Start
 			return go;
 		}
 
+		/// <summary>A prefab (kept out of play; its copies are live), blank unless said otherwise.</summary>
+		public static GameObject Prefab(string name, bool blank = true)
+		{
+			GameObject go = Engine.Prefab(name);
+			go.blank = blank;
+			return go;
+		}
+
 		public static T Add<T>(GameObject go) where T : Component { return go.AddComponent<T>(); }
 
 		/// <summary>A button as NGUI has it: clicking sends the method to the target.</summary>
@@ -53,6 +61,7 @@ namespace Start
 				if (t == typeof(string)) f.SetValue(script, "");
 				else if (t.IsArray && (t.GetElementType() == typeof(GameObject) || IsStandIn(t.GetElementType()) || t.GetElementType().IsPrimitive))
 					f.SetValue(script, Array.CreateInstance(t.GetElementType(), 0));
+				else if (t == typeof(GameObject) && f.Name.Contains("Prefab")) f.SetValue(script, Prefab(f.Name));
 				else if (t == typeof(GameObject)) f.SetValue(script, Blank(f.Name, holder));
 				else if (t == typeof(Transform)) f.SetValue(script, Blank(f.Name, holder).transform);
 				else if (typeof(Component).IsAssignableFrom(t) && IsStandIn(t)) f.SetValue(script, Blank(f.Name, holder).GetComponent(t));

@@ -41,6 +41,7 @@ namespace UnityEngine
 		internal static void Register(GameObject go)
 		{
 			objects.Add(go);
+			behaviours.AddRange(go.components.OfType<MonoBehaviour>()); // a copy's scripts (Instantiate)
 		}
 		public static IEnumerable<GameObject> AllObjects() { return objects.Where(o => !o.destroyed).ToList(); }
 		internal static IEnumerable<GameObject> Roots() { return objects.Where(o => !o.destroyed && o.transform.parent == null).ToList(); }
@@ -59,6 +60,12 @@ namespace UnityEngine
 			try { SceneLoader?.Invoke(name); }
 			finally { loading = false; }
 			foreach (GameObject go in Roots()) if (go.activeInHierarchy) Activated(go);
+		}
+
+		/// <summary>A prefab of the scene: an object kept out of play, to be copied by Instantiate.</summary>
+		public static GameObject Prefab(string name)
+		{
+			return new GameObject(name) { prefab = true };
 		}
 
 		internal static void RequestLevel(string name) { pendingLevel = name; }
@@ -220,7 +227,7 @@ namespace UnityEngine
 				case null: return Time.frameCount > co.resumeFrame;
 				case WaitForSeconds _: return Time.time >= co.resumeAt;
 				case Coroutine inner: return inner.done;
-				case WWW www: return www.isDone;
+				case WWW www: www.WaitDone(); return www.isDone;
 				default: return Time.frameCount > co.resumeFrame;
 			}
 		}
