@@ -19,9 +19,9 @@ namespace Start
 		const float SpLeft = 20f, SpTop = 400f, SpCell = 40f;
 		static readonly int[] SpTileTypes = { 1, 2, 3, 4, 5, 6, 7, 20, 30, 40, 41, 50, 51, 60, 61, 70 };
 
-		static GameObject SinglePlayerTilePrefab(int type, GameObject parent)
+		static GameObject SinglePlayerTilePrefab(int type)
 		{
-			GameObject go = Obj("marble" + type, parent, false);
+			GameObject go = Prefab("marble" + type, false);
 			go.layer = type < 20 ? 10 : 11;
 			Tile tile = Add<Tile>(go);
 			tile.tileType = type;
@@ -75,10 +75,9 @@ namespace Start
 			Add<AdScript>(areaObj);
 
 			// The tile pool and its prefabs.
-			GameObject prefabs = Obj("SinglePlayerTilePrefabs");
 			TilePool pool = Add<TilePool>(area.TilePoolObject = Obj("TilePool"));
 			foreach (int t in SpTileTypes)
-				typeof(TilePool).GetField("tile" + t).SetValue(pool, SinglePlayerTilePrefab(t, prefabs));
+				typeof(TilePool).GetField("tile" + t).SetValue(pool, SinglePlayerTilePrefab(t));
 
 			// The board: the marbles' parent is placed so their local points are world points.
 			GameObject board = Obj("Board");
@@ -118,6 +117,7 @@ namespace Start
 			area.txtScore = SpLabel("txtScore", hud, "", false).gameObject;
 			area.txtScoreBonus = SpLabel("txtScoreBonus", hud, "", false).gameObject;
 			area.groupGameplayScoretext = Blank("groupGameplayScoretext", hud);
+			area.ingameSpecialModeIcons = Blanks("ingameSpecialModeIcon", 4, hud, false);
 			area.amountScoretextObjects = 4;
 			area.amountScoretextBonusObjects = 2;
 
@@ -187,7 +187,7 @@ namespace Start
 			anims.PanelShop = Blank("PanelShop", ui);
 			shop.shopGrid1 = Blank("shopGrid1", anims.PanelShop);
 			shop.shopGrid2 = Blank("shopGrid2", anims.PanelShop);
-			GameObject shopItem = shop.shopItemPrefab = Blank("shopItem", Blank("SinglePlayerPrefabs", null, false));
+			GameObject shopItem = shop.shopItemPrefab = Prefab("shopItem");
 			GameObject buy = Add<PanelItem>(shopItem).buttonBuy = Blank("button-buy", shopItem);
 			Add<UIButton>(buy);
 			Add<btnGeneral>(buy);

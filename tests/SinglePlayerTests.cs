@@ -1,0 +1,85 @@
+using System;
+using System.Reflection;
+using Start;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>The 1playerNew scene: the game, levels, missions, boosts and the tutorial.</summary>
+	public class SinglePlayerTests : GameTest
+	{
+		GameAreaSinglePlayer Area { get { return Host.Find("GameArea").GetComponent<GameAreaSinglePlayer>(); } }
+		Tutorial Tut { get { return Host.Find("GameArea").GetComponent<Tutorial>(); } }
+		static T Get<T>(object o, string field) { return (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o); }
+		static object Call(object o, string method, params object[] args) { return o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(o, args); }
+		int[,] Board { get { return Get<int[,]>(Area, "tileValues"); } }
+
+		/// <summary>A player past the intro; with tutorials done and the level given, a returning one.</summary>
+		void Start(bool returning, int level = 1)
+		{
+			Boot(320, 480);
+			Host.Wait(4f);
+			Host.Click("IntroScriptObject", "langEnglish");
+			Host.Wait(1f);
+			if (returning)
+			{
+				foreach (string t in new[] { "tut1", "tut2", "tut3", "tut4" }) ES2.Save(1, t);
+				ES2.Save(level, "generalLevel");
+			}
+			Host.Load("1playerNew");
+			Host.Wait(2f);
+		}
+
+		static Vector2 Cell(int x, int y) { return new Vector2(20 + 40 * x, 400 - 40 * y); }
+
+		/// <summary>Drags the marble at the cell one cell away from a neighbour of its colour; false when it has none.</summary>
+		bool MoveAt(int x, int y)
+		{
+			int[,] b = Board;
+			int v = b[x, y];
+			if (v >= 20 || x < 1 || y < 1 || x > 6 || y > 6) return false;
+			Vector2 d = b[x - 1, y] == v ? new Vector2(50, 0) : b[x + 1, y] == v ? new Vector2(-50, 0)
+				: b[x, y - 1] == v ? new Vector2(0, -50) : b[x, y + 1] == v ? new Vector2(0, 50) : Vector2.zero;
+			if (d == Vector2.zero) return false;
+			Vector2 p = Cell(x, y);
+			Host.Drag(p.x, p.y, p.x + d.x, p.y + d.y);
+			return true;
+		}
+
+		/// <summary>Taps the first special marble on the board; false when there is none.</summary>
+		bool TouchSpecial()
+		{
+			int[,] b = Board;
+			for (int y = 0; y < 8; y++)
+				for (int x = 0; x < 8; x++)
+					if (b[x, y] >= 20) { Vector2 p = Cell(x, y); Host.Touch(p.x, p.y); return true; }
+			return false;
+		}
+
+		bool AnyMove()
+		{
+			for (int y = 1; y < 7; y++)
+				for (int x = 1; x < 7; x++)
+					if (MoveAt(x, y)) return true;
+			return false;
+		}
+
+		[Fact]
+		public void TutorialIsGuidedToTheEndAndSaved()
+		{
+			Start(false);
+			var tiles = new System.Collections.Generic.Dictionary<int, (int, int)> { { 1, (4, 3) }, { 4, (6, 2) }, { 6, (3, 5) }, { 10, (5, 4) }, { 12, (3, 1) }, { 15, (6, 4) } };
+			for (int i = 0; i < 80 && !ES2.Exists("tut1"); i++)
+			{
+				int msg = Get<int>(Tut, "lastShownMessage");
+				if (Tut.fullAreaCollider.activeInHierarchy || Tut.tutorialButtonOk.activeInHierarchy) Host.Click("fullAreaCollider");
+				else if (tiles.TryGetValue(msg, out var c)) MoveAt(c.Item1, c.Item2);
+				else if (Tut.tutorialActive != 9 || !TouchSpecial()) AnyMove();
+				Host.Wait(3f);
+			}
+			Assert.Equal(1, Saved<int>("tut1"));
+			NoErrors();
+		}
+	}
+}
