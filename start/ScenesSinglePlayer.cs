@@ -227,6 +227,17 @@ namespace Start
 			}
 			missions.PanelMissionComplete = Blank("PanelMissionComplete", ui, false);
 
+			// The leaderboard row and the magicians' photos.
+			anims.facebookFriendPrefab = Prefab("facebookFriend");
+			GameObject fbButton = Blank("button-facebook-friend", anims.facebookFriendPrefab);
+			Add<UIButton>(fbButton);
+			Add<btnGeneral>(fbButton);
+			anims.characterProfilePhotos = Enumerable.Range(0, 9).Select(i => new Texture2D(64, 64)).ToArray();
+			anims.gridFacebookFriends = Obj("gridFacebookFriends", anims.PanelFirst);
+			Add<UIGrid>(anims.gridFacebookFriends);
+			anims.facebookConnectGO = Blank("facebookConnect", anims.PanelFirst);
+			anims.facebookConnectGO.tag = "facebookConnectPrompt";
+
 			FillBlanks(area, "draggedTile", "draggedTileScript");
 			FillBlanks(anims);
 			FillBlanks(tut);

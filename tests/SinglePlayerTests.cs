@@ -65,6 +65,52 @@ namespace Tests
 			return false;
 		}
 
+
+		/// <summary>From the results panel (level 3: boosts unlocked) to a running game with the boost chosen.</summary>
+		void PlayWithBoost(int boost)
+		{
+			Host.Click("GameArea", "nextClicked");
+			Host.Wait(1f);
+			if (boost > 0) Host.Click("btnBoost" + boost);
+			Host.Click("btnPlay");
+			Host.Wait(8f);
+		}
+
+		[Fact]
+		public void BoostsCostTheirPriceWhenAffordable()
+		{
+			Start(true, 3);
+			Assert.Contains(Host.Labels(), l => l.EndsWith("txtGems: 10000"));
+			PlayWithBoost(1);
+			Assert.Equal(9000, Saved<int>("generalGems"));
+			Assert.Equal(1, Area.gameState);
+			Assert.InRange(Area.playtime, 60, 65); // boost 1 adds 5 seconds
+			NoErrors();
+		}
+
+		[Fact]
+		public void GameScoresPausesAndEndsWithResults()
+		{
+			Start(true, 3);
+			PlayWithBoost(0);
+			Assert.Equal(1, Area.gameState);
+			Assert.True(AnyMove());
+			Host.Wait(2f);
+			Assert.True(Area.score > 0);
+			Assert.DoesNotContain("labelGameScore: 0000000", Host.Labels());
+			Host.Back();
+			Assert.Equal(2, Area.gameState);
+			Host.Click("btnResume");
+			Host.Wait(1f);
+			Assert.Equal(1, Area.gameState);
+			for (int i = 0; i < 70 && Area.gameState != 7; i++) Host.Wait(1f);
+			Assert.Equal(7, Area.gameState); // more time offered
+			Host.Click("btnCloseBuyMoreTime");
+			for (int i = 0; i < 30 && !ES2.Exists("stats1PM2HighScore"); i++) Host.Wait(1f);
+			Assert.Equal(Area.score, Saved<float>("stats1PM2HighScore"));
+			NoErrors();
+		}
+
 		[Fact]
 		public void TutorialIsGuidedToTheEndAndSaved()
 		{
