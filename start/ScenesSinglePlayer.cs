@@ -220,6 +220,7 @@ namespace Start
 				bg.type = 3;
 				bg.magictrickIndex = i - 1;
 				bg.MissionNumber = Blank("number", row);
+				bg.MissionTxtTarget = SpLabel("txt-target", row);
 				typeof(MissionManager).GetField("Mission" + i).SetValue(missions, row);
 				typeof(MissionManager).GetField("Mission" + i + "btnSkip").SetValue(missions, skip);
 				typeof(MissionManager).GetField("Mission" + i + "Checkmark").SetValue(missions, item.checkmark);

@@ -88,6 +88,69 @@ namespace Tests
 			NoErrors();
 		}
 
+		/// <summary>Waits (in game seconds) until the condition holds or the time is up.</summary>
+		void WaitFor(Func<bool> done, int seconds = 90)
+		{
+			for (int i = 0; i < seconds && !done(); i++) Host.Wait(1f);
+		}
+
+		/// <summary>Makes a match, lets the time run out, declines more time and waits for the results.</summary>
+		void PlayToEnd()
+		{
+			Assert.True(AnyMove());
+			WaitFor(() => Area.gameState == 7);
+			Host.Click("btnCloseBuyMoreTime");
+			WaitFor(() => Host.Find("PanelFirst").activeSelf && ES2.Exists("stats1PM2GamesCount"), 30);
+			Host.Wait(6f);
+		}
+
+		[Fact]
+		public void LevelUpAfterAGamePaysGemsAndShowsThePopup()
+		{
+			Start(true, 2);
+			ES2.Save(9990UL, "stats1PM2Total");
+			Host.Load("1playerNew");
+			Host.Wait(2f);
+			Host.Click("btnPlay2");
+			Host.Wait(8f);
+			Assert.True(AnyMove());
+			WaitFor(() => Area.gameState == 7);
+			Host.Wait(2f);
+			Host.Click("btnBuyMoreTime"); // more time for gems: the bar refills
+			Host.Wait(3f);
+			Assert.Equal(1, Area.gameState);
+			Assert.Equal(10000 - GlobalVars.EXTRA_TIME_START_PRICE, Saved<int>("generalGems"));
+			Assert.True(Area.barGameTimeSlider.sliderValue > 0.1f); // 12 of 60 seconds
+			WaitFor(() => Area.gameState == 7);
+			Host.Click("btnCloseBuyMoreTime");
+			WaitFor(() => Host.Find("popupLevelUp").activeSelf, 30);
+			Assert.Equal(3, Saved<int>("generalLevel"));
+			Assert.True(Saved<int>("generalGems") >= 10000 - GlobalVars.EXTRA_TIME_START_PRICE + GlobalVars.LEVELUP_GEM_REWARD[3]);
+			Assert.True(Host.Find("popupLevelUp").activeSelf);
+			NoErrors();
+		}
+
+		[Fact]
+		public void MissionsCountPayAndTheNextSetLoads()
+		{
+			Start(true);
+			Host.Click("btnMissions");
+			Host.Wait(1f);
+			Host.Click("Mission1btnSkip"); // bought with gems
+			Assert.Equal(10000 - 200, Saved<int>("generalGems"));
+			Assert.Equal(1f, Saved<float>("mission1"));
+			Host.Click("GameArea", "missionsCloseClicked");
+			Host.Wait(1f);
+			Host.Click("btnPlay2");
+			Host.Wait(8f);
+			PlayToEnd();
+			Assert.Equal(1f, Saved<float>("mission2")); // a match
+			Assert.Equal(1f, Saved<float>("mission3")); // a game played
+			Assert.Equal(1, Saved<int>("lastMissionSet"));
+			Assert.Contains(Host.Labels(), l => l.EndsWith("PauseMission1/txt-description: mission4txt"));
+			NoErrors();
+		}
+
 		[Fact]
 		public void GameScoresPausesAndEndsWithResults()
 		{
