@@ -183,6 +183,11 @@ namespace Start
 			anims.txtGems = SpLabel("txtGems", anims.PanelGemsTopRight);
 			shop.txtGems = anims.txtGems.gameObject;
 			shop.popupNoGems = Blank("popupNoGems", ui, false);
+			GameObject noGemsBuy = Blank("btnNoGemsBuy", shop.popupNoGems);
+			Add<UIButton>(noGemsBuy);
+			shop.popupNoGemsButtonBuy = Add<btnGeneral>(noGemsBuy);
+			shop.popupNoGemsButtonBuy.type = 1;
+			Button("btnNoGemsClose", shop.popupNoGems, shopObj, "closePopupNoGems");
 			// The shop's grid is live from the start (its items wake as they are made).
 			anims.PanelShop = Blank("PanelShop", ui);
 			shop.shopGrid1 = Blank("shopGrid1", anims.PanelShop);

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Start;
 using UnityEngine;
@@ -67,11 +68,11 @@ namespace Tests
 
 
 		/// <summary>From the results panel (level 3: boosts unlocked) to a running game with the boost chosen.</summary>
-		void PlayWithBoost(int boost)
+		void PlayWithBoost(params int[] boosts)
 		{
 			Host.Click("GameArea", "nextClicked");
 			Host.Wait(1f);
-			if (boost > 0) Host.Click("btnBoost" + boost);
+			foreach (int b in boosts) Host.Click("btnBoost" + b);
 			Host.Click("btnPlay");
 			Host.Wait(8f);
 		}
@@ -81,10 +82,15 @@ namespace Tests
 		{
 			Start(true, 3);
 			Assert.Contains(Host.Labels(), l => l.EndsWith("txtGems: 10000"));
-			PlayWithBoost(1);
-			Assert.Equal(9000, Saved<int>("generalGems"));
+			PlayWithBoost(1, 2);
+			Assert.Equal(10000 - 1000 - 1200, Saved<int>("generalGems"));
 			Assert.Equal(1, Area.gameState);
 			Assert.InRange(Area.playtime, 60, 65); // boost 1 adds 5 seconds
+			Assert.Equal(20, Board[0, 0]); // boost 2: question marks in the top corners
+			Host.Touch(Cell(0, 0).x, Cell(0, 0).y); // a special marble tapped does its work
+			Host.Wait(2f);
+			Assert.Equal(1, Area.amountSpecialQuestion);
+			Assert.NotEqual(20, Board[0, 0]);
 			NoErrors();
 		}
 
@@ -155,7 +161,7 @@ namespace Tests
 		public void GameScoresPausesAndEndsWithResults()
 		{
 			Start(true, 3);
-			PlayWithBoost(0);
+			PlayWithBoost();
 			Assert.Equal(1, Area.gameState);
 			Assert.True(AnyMove());
 			Host.Wait(2f);
@@ -171,6 +177,133 @@ namespace Tests
 			Host.Click("btnCloseBuyMoreTime");
 			for (int i = 0; i < 30 && !ES2.Exists("stats1PM2HighScore"); i++) Host.Wait(1f);
 			Assert.Equal(Area.score, Saved<float>("stats1PM2HighScore"));
+			NoErrors();
+		}
+
+		[Fact]
+		public void PauseRestartsOrExitsToTheMainMenu()
+		{
+			Start(true);
+			Host.Click("btnPlay2");
+			Host.Wait(8f);
+			Host.Back();
+			Host.Click("btnPauseRestart");
+			Host.Click("popupExit/button-yes");
+			Host.Wait(3f);
+			Assert.Equal("1playerNew", Host.Scene);
+			Assert.Equal(0, Area.gameState);
+			Host.Click("btnPlay2");
+			Host.Wait(8f);
+			Host.Back();
+			Host.Click("btnPauseHome");
+			Host.Click("popupExit/button-yes");
+			Host.Wait(3f);
+			Assert.Equal("MainMenuNew", Host.Scene);
+			NoErrors();
+		}
+
+		// The rules the jobs rest on.
+
+		/// <summary>A board without any two equal neighbours, with the cells given painted in colour 7;
+		/// returns the points hasMatches gives it.</summary>
+		float Score(params (int x, int y)[] cells)
+		{
+			int[,] b = Board, del = Get<int[,]>(Area, "deleteTiles");
+			for (int y = 0; y < 8; y++)
+				for (int x = 0; x < 8; x++) { b[x, y] = (x + 2 * y) % 6 + 1; del[x, y] = 0; }
+			foreach (var c in cells) b[c.x, c.y] = 7;
+			float before = Area.score;
+			Call(Area, "hasMatches");
+			return Area.score - before;
+		}
+
+		static (int, int)[] Line(int x, int y, int dx, int dy, int n) { return Enumerable.Range(0, n).Select(i => (x + dx * i, y + dy * i)).ToArray(); }
+
+		[Fact]
+		public void MatchesOf3To8AndShapesScoreAsGlobalVarsSays()
+		{
+			Start(false); // the tutorial board: no new marbles are made from the matches
+			int[] points = { GlobalVars.POINTS_MATCH_3, GlobalVars.POINTS_MATCH_4, GlobalVars.POINTS_MATCH_5, GlobalVars.POINTS_MATCH_6, GlobalVars.POINTS_MATCH_7, GlobalVars.POINTS_MATCH_8 };
+			for (int n = 3; n <= 8; n++)
+			{
+				Assert.Equal(points[n - 3], Score(Line(0, 3, 1, 0, n)));
+				Assert.Equal(points[n - 3], Score(Line(3, 0, 0, 1, n)));
+			}
+			int shape = GlobalVars.POINTS_BONUS_L_SHAPE + 5 * GlobalVars.POINTS_ONE_TILE_BONUS_SHAPE;
+			// L: the row and the column share their first marble; the other 10 of 16 cells score one each.
+			Assert.Equal(shape + 10 * GlobalVars.POINTS_ONE_TILE, Score(Line(0, 0, 1, 0, 3).Concat(Line(0, 1, 0, 1, 2)).ToArray()));
+			Assert.Equal(1, Area.amountBonusLShapes);
+			Assert.Equal(GlobalVars.POINTS_BONUS_T_SHAPE + 5 * GlobalVars.POINTS_ONE_TILE_BONUS_SHAPE + 10 * GlobalVars.POINTS_ONE_TILE, Score(Line(0, 0, 1, 0, 3).Concat(Line(1, 1, 0, 1, 2)).ToArray()));
+			Assert.Equal(1, Area.amountBonusTShapes);
+			Assert.Equal(GlobalVars.POINTS_BONUS_X_SHAPE + 5 * GlobalVars.POINTS_ONE_TILE_BONUS_SHAPE + 10 * GlobalVars.POINTS_ONE_TILE, Score(Line(0, 1, 1, 0, 3).Concat(new[] { (1, 0), (1, 2) }).ToArray()));
+			Assert.Equal(1, Area.amountBonusXShapes);
+			NoErrors();
+		}
+
+		[Fact]
+		public void ABoardWithoutMovesIsReshuffled()
+		{
+			Start(true);
+			Host.Click("btnPlay2");
+			Host.Wait(8f);
+			Score();
+			Assert.False(Area.canMakeMoves());
+			typeof(GameAreaSinglePlayer).GetField("tilesAlreadyChecked", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Area, false);
+			Host.Wait(3f);
+			Assert.True(Area.canMakeMoves());
+			Assert.True(Area.tilesReady);
+			NoErrors();
+		}
+
+		[Fact]
+		public void LevelLimitsRaiseTheLevelAndPayGems()
+		{
+			Start(true);
+			LevelManager level = Host.Find("Level").GetComponent<LevelManager>();
+			level.addMagicPoints(GlobalVars.LEVEL_LIMITS[2] - 1);
+			Assert.Equal(1, level.generalLevel);
+			level.addMagicPoints(1);
+			Assert.Equal(2, level.generalLevel);
+			Assert.Equal(10000 + GlobalVars.LEVELUP_GEM_REWARD[2], Saved<int>("generalGems"));
+			level.addMagicPoints(GlobalVars.LEVEL_LIMITS[3] - GlobalVars.LEVEL_LIMITS[2]);
+			Assert.Equal(3, Saved<int>("generalLevel"));
+			Assert.Equal(3, Saved<int>("generalMultiplier"));
+			NoErrors();
+		}
+
+		[Fact]
+		public void AFinishedMissionSetPaysItsReward()
+		{
+			Start(true);
+			MissionManager missions = Host.Find("Missions").GetComponent<MissionManager>();
+			Assert.True(missions.canMissionBeCompleted(1));
+			for (int m = 1; m <= 3; m++) missions.completeMission(m, true, false);
+			Assert.False(missions.canMissionBeCompleted(1));
+			Assert.Equal(2, missions.getActiveMissionSet());
+			Host.Wait(15f);
+			Assert.Equal(10000 + GlobalVars.MISSIONSET_REWARD_GEMS[0], Saved<int>("generalGems"));
+			Assert.Equal((ulong)GlobalVars.MISSIONSET_REWARD_MAGICPOINTS[0], Saved<ulong>("stats1PM2Total"));
+			NoErrors();
+		}
+
+		[Fact]
+		public void ABoostIsRefundedWhenDeselectedAndNotBoughtWithoutGems()
+		{
+			Start(true, 3);
+			BoostItemHandler boosts = Host.Find("BoostItemManager").GetComponent<BoostItemHandler>();
+			Host.Click("GameArea", "nextClicked");
+			Host.Wait(1f);
+			Host.Click("btnBoost1");
+			Host.Click("btnBoost2");
+			Assert.Equal(2200, boosts.boostPrice);
+			Host.Click("btnBoost1"); // deselected: its price comes off
+			Assert.Equal(1200, boosts.boostPrice);
+			Assert.Equal(0, boosts.isBoostActive(1));
+			Host.Find("ShopItemManager").GetComponent<ShopItemManager>().removeGems(9000, false); // 1000 left
+			Host.Click("btnPlay");
+			Host.Wait(1f);
+			Assert.Equal(1000, Saved<int>("generalGems"));
+			Assert.True(Host.Find("popupNoGems").activeSelf);
 			NoErrors();
 		}
 
