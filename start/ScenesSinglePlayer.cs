@@ -260,7 +260,7 @@ namespace Start
 			GameObject areaObj = GameObject.Find("GameArea");
 			if (areaObj == null) yield break;
 			var values = (int[,])typeof(GameAreaSinglePlayer).GetField("tileValues", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(areaObj.GetComponent<GameAreaSinglePlayer>());
-			if (values == null) yield break;
+			if (values == null || values.Cast<int>().All(v => v < 0)) yield break;
 			Vector3 p = Camera.main.WorldToScreenPoint(new Vector3(SpLeft, SpTop, 0));
 			var sb = new StringBuilder();
 			sb.AppendLine("board (top-left cell at screen " + p.x + "," + p.y + ", cell " + SpCell / Camera.main.unitsPerPixel + " px, rows downwards):");

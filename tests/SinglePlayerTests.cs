@@ -153,6 +153,7 @@ namespace Tests
 			Assert.Equal(1f, Saved<float>("mission2")); // a match
 			Assert.Equal(1f, Saved<float>("mission3")); // a game played
 			Assert.Equal(1, Saved<int>("lastMissionSet"));
+			Assert.True(Host.Find("SliderMagicPoints").GetComponent<UISlider>().sliderValue > 0f); // the level bar filled
 			Assert.Contains(Host.Labels(), l => l.EndsWith("PauseMission1/txt-description: mission4txt"));
 			NoErrors();
 		}
@@ -312,7 +313,8 @@ namespace Tests
 		{
 			Start(false);
 			var tiles = new System.Collections.Generic.Dictionary<int, (int, int)> { { 1, (4, 3) }, { 4, (6, 2) }, { 6, (3, 5) }, { 10, (5, 4) }, { 12, (3, 1) }, { 15, (6, 4) } };
-			for (int i = 0; i < 80 && !ES2.Exists("tut1"); i++)
+			// then the first game after it is played to its end, which opens tutorial phase 3 (message 51)
+			for (int i = 0; i < 120 && Get<int>(Tut, "lastShownMessage") != 51; i++)
 			{
 				int msg = Get<int>(Tut, "lastShownMessage");
 				if (Tut.fullAreaCollider.activeInHierarchy || Tut.tutorialButtonOk.activeInHierarchy) Host.Click("fullAreaCollider");
@@ -321,6 +323,8 @@ namespace Tests
 				Host.Wait(3f);
 			}
 			Assert.Equal(1, Saved<int>("tut1"));
+			Assert.Equal(3, Area.gameState);
+			Assert.Equal(1, Saved<int>("stats1PM2GamesCount"));
 			NoErrors();
 		}
 	}
