@@ -167,7 +167,7 @@ namespace Tests
 			Assert.True(AnyMove());
 			Host.Wait(2f);
 			Assert.True(Area.score > 0);
-			Assert.DoesNotContain("labelGameScore: 0000000", Host.Labels());
+			Assert.Contains(Host.Labels(), l => l.StartsWith("Hud/labelGameScore: 0") && !l.EndsWith(": 0000000"));
 			Host.Back();
 			Assert.Equal(2, Area.gameState);
 			Host.Click("btnResume");
@@ -178,6 +178,8 @@ namespace Tests
 			Host.Click("btnCloseBuyMoreTime");
 			for (int i = 0; i < 30 && !ES2.Exists("stats1PM2HighScore"); i++) Host.Wait(1f);
 			Assert.Equal(Area.score, Saved<float>("stats1PM2HighScore"));
+			WaitFor(() => Host.Find("PanelFirst").activeSelf, 10);
+			Assert.Contains("PanelFirst/txtGameEndScore: " + Area.score, Host.Labels()); // the results
 			NoErrors();
 		}
 
