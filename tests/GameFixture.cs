@@ -17,9 +17,22 @@ namespace Tests
 		protected Host Boot(int width = 320, int height = 480, string scene = "intro")
 		{
 			Host = new Host(width, height, SaveFolder, 1);
+			Servers.Start();
 			Host.Load(scene);
 			return Host;
 		}
+
+		/// <summary>The intro's first start in English, then the main menu.</summary>
+		protected void Menu(int width = 320, int height = 480)
+		{
+			Boot(width, height);
+			Host.Wait(4f);
+			Host.Click("IntroScriptObject", "langEnglish");
+			Host.Wait(2f);
+			Assert.Equal("MainMenuNew", Host.Scene);
+		}
+
+		protected static bool Shown(string name) { return Start.Host.Find(name).activeInHierarchy; }
 
 		protected static T Saved<T>(string tag) { return ES2.Load<T>(tag); }
 

@@ -5,18 +5,6 @@ namespace Tests
 {
 	public class MainMenuTests : GameTest
 	{
-		/// <summary>The intro's first start, then the main menu.</summary>
-		void Menu(int width = 320, int height = 480)
-		{
-			Boot(width, height);
-			Host.Wait(4f);
-			Host.Click("IntroScriptObject", "langEnglish");
-			Host.Wait(2f);
-			Assert.Equal("MainMenuNew", Host.Scene);
-		}
-
-		static bool Shown(string name) { return Start.Host.Find(name).activeInHierarchy; }
-
 		[Fact]
 		public void MenuShowsProgressOpensPanelsAndLeadsToTheGames()
 		{

@@ -159,8 +159,11 @@ namespace UnityEngine
 		{
 			Time.Advance(dt);
 			List<MonoBehaviour> now = behaviours.Where(b => !b.destroyed).ToList();
-			foreach (MonoBehaviour mb in now)
-				if (mb.awoken && !mb.started && Live(mb)) { mb.started = true; mb.CallByName("Start", null, false); }
+			List<MonoBehaviour> starting = now.Where(mb => mb.awoken && !mb.started && Live(mb)).ToList();
+			// as scripts start, Unity tells them that the app is in the foreground
+			foreach (MonoBehaviour mb in starting) mb.CallByName("OnApplicationPause", false, true);
+			foreach (MonoBehaviour mb in starting)
+				if (!mb.started && Live(mb)) { mb.started = true; mb.CallByName("Start", null, false); }
 			foreach (MonoBehaviour mb in now)
 				if (mb.started && Live(mb)) mb.CallByName("Update", null, false);
 			foreach (MonoBehaviour mb in now)
