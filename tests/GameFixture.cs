@@ -14,6 +14,14 @@ namespace Tests
 		protected readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		protected Host Host;
 
+		/// <summary>A fresh phone: the stand-ins' own state is cleared too.</summary>
+		protected GameTest()
+		{
+			GoogleIAB.ResetTestState();
+			Chartboost.ResetTestState();
+			FacebookCombo.logout();
+		}
+
 		protected Host Boot(int width = 320, int height = 480, string scene = "intro")
 		{
 			Host = new Host(width, height, SaveFolder, 1);

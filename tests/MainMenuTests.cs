@@ -74,12 +74,12 @@ namespace Tests
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
 			Assert.Contains("shopItem002/txt-title: shopItem10001", Host.Labels());
-			Host.Click("shopItem002/button-buy");
+			Host.Click("shopGrid2/shopItem002/button-buy");
 			Host.Wait(2f);
 			Assert.Equal(5000, Saved<int>("generalGems"));
 			Assert.Equal(1, Saved<int>("item10001"));
 			Assert.Contains("txtGems: 5000", Host.Labels());
-			Assert.False(Start.Host.Find("shopItem002/button-buy").GetComponent<UIButton>().isEnabled);
+			Assert.False(Start.Host.Find("shopGrid2/shopItem002/button-buy").GetComponent<UIButton>().isEnabled);
 			NoErrors();
 		}
 
@@ -92,10 +92,10 @@ namespace Tests
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
 			// shopItem005 is item 10004 at level 5, shopItem006 item 10005 at level 7
-			Assert.True(Start.Host.Find("shopItem005/button-buy").GetComponent<UIButton>().isEnabled);
-			Assert.False(Start.Host.Find("shopItem006/button-buy").GetComponent<UIButton>().isEnabled);
-			Assert.True(Shown("shopItem006/button-buy/locked"));
-			Host.Click("shopItem006/button-buy");
+			Assert.True(Start.Host.Find("shopGrid2/shopItem005/button-buy").GetComponent<UIButton>().isEnabled);
+			Assert.False(Start.Host.Find("shopGrid2/shopItem006/button-buy").GetComponent<UIButton>().isEnabled);
+			Assert.True(Shown("shopGrid2/shopItem006/button-buy/locked"));
+			Host.Click("shopGrid2/shopItem006/button-buy");
 			Assert.Equal(10000, Saved<int>("generalGems"));
 		}
 
@@ -107,7 +107,7 @@ namespace Tests
 			Host.Load("MainMenuNew");
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
-			Host.Click("shopItem002/button-buy");
+			Host.Click("shopGrid2/shopItem002/button-buy");
 			Assert.True(Shown("popupNoGems"));
 			Assert.Contains("popupNoGems/txt-gem-amount: x 10000", Host.Labels());
 			Assert.Equal(1000, Saved<int>("generalGems"));
