@@ -84,6 +84,9 @@ namespace Start
 			menu.popupRate = Blank("popupRate", uiRoot, false);
 			menu.popupLevelUp = Blank("popupLevelUp", uiRoot, false);
 			menu.PanelConnecting = Blank("PanelConnecting", uiRoot, false);
+			Loading loading = Add<Loading>(menu.PanelConnecting);
+			GameObject[] bars = Blanks("bar", 5, menu.PanelConnecting, false);
+			loading.bar1 = bars[0]; loading.bar2 = bars[1]; loading.bar3 = bars[2]; loading.bar4 = bars[3]; loading.bar5 = bars[4];
 			menu.shopItemPrefab = ShopItemPrefab();
 			menu.popupMessage = Popup(uiRoot, menuObject, shopObject).gameObject;
 

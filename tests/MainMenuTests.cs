@@ -73,6 +73,8 @@ namespace Tests
 			Menu();
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
+			// the store offers nothing here: no gem packs are listed
+			Assert.Equal(0, Start.Host.Find("shopGrid1").transform.childCount);
 			Assert.Contains("shopItem002/txt-title: shopItem10001", Host.Labels());
 			Host.Click("shopGrid2/shopItem002/button-buy");
 			Host.Wait(2f);
@@ -114,6 +116,21 @@ namespace Tests
 			Host.Back();
 			Host.Wait(1f);
 			Assert.False(Shown("popupNoGems"));
+		}
+
+		[Fact]
+		public void TheLoadingIndicatorCyclesItsBarsWhileShown()
+		{
+			Menu();
+			GameObject panel = Start.Host.Find("PanelConnecting");
+			panel.SetActive(true);
+			Host.Wait(0.6f);
+			Assert.True(Shown("PanelConnecting/bar0") && Shown("PanelConnecting/bar1") && !Shown("PanelConnecting/bar2"));
+			Host.Wait(1f);
+			Assert.False(Shown("PanelConnecting/bar0"));
+			Host.Wait(0.3f);
+			panel.SetActive(false);
+			Assert.False(Start.Host.Find("PanelConnecting/bar0").activeSelf);
 		}
 
 		[Fact]
