@@ -29,10 +29,10 @@ namespace Start
 			return m == null ? new string[0] : (IEnumerable<string>)m.Invoke(null, null);
 		}
 
-		static TweenAlpha Tween(string name, GameObject receiver, string callWhenFinished, float duration)
+		/// <summary>A tween, waiting to be played, that reports its end to the receiver.</summary>
+		static T Tween<T>(string name, GameObject parent, GameObject receiver, string callWhenFinished = "", bool active = true) where T : UITweener
 		{
-			TweenAlpha t = Add<TweenAlpha>(Blank(name));
-			t.from = 0f; t.to = 1f; t.duration = duration;
+			T t = Add<T>(Blank(name, parent, active));
 			t.eventReceiver = receiver;
 			t.callWhenFinished = callWhenFinished;
 			t.enabled = false;
@@ -46,8 +46,8 @@ namespace Start
 			GameObject introObject = Obj("IntroScriptObject");
 			IntroScript intro = Add<IntroScript>(introObject);
 			intro.UIRootObject = uiRoot;
-			intro.tweenBlack = Tween("Black", introObject, "startFadeOut", 1f);
-			intro.tweenName = Tween("Name", introObject, "introFaded", 1f);
+			intro.tweenBlack = Tween<TweenAlpha>("Black", uiRoot, introObject, "startFadeOut");
+			intro.tweenName = Tween<TweenAlpha>("Name", uiRoot, introObject, "introFaded");
 			intro.GroupLanguageSelection = Blank("GroupLanguageSelection", uiRoot, false);
 			foreach (string lang in new[] { "English", "German", "French", "Italian", "Spanish", "Portuguese", "Finnish" })
 				Add<UILabel>(Button("btn" + lang, intro.GroupLanguageSelection, introObject, "lang" + lang)).text = lang;

@@ -5,14 +5,10 @@ namespace Start
 {
 	public static partial class Scenes
 	{
-		/// <summary>A black overlay whose TweenColor reports to the receiver.</summary>
+		/// <summary>A black overlay, hidden, whose TweenColor reports to the receiver.</summary>
 		static GameObject Overlay(string name, GameObject parent, GameObject receiver)
 		{
-			GameObject o = Blank(name, parent, false);
-			TweenColor t = Add<TweenColor>(o);
-			t.eventReceiver = receiver;
-			t.enabled = false;
-			return o;
+			return Tween<TweenColor>(name, parent, receiver, "", false).gameObject;
 		}
 
 		/// <summary>The message popup, hidden; its yes button reaches the given object.</summary>
