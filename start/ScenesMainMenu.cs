@@ -5,14 +5,10 @@ namespace Start
 {
 	public static partial class Scenes
 	{
-		/// <summary>A black overlay whose TweenColor reports to the receiver.</summary>
+		/// <summary>A black overlay, hidden, whose TweenColor reports to the receiver.</summary>
 		static GameObject Overlay(string name, GameObject parent, GameObject receiver)
 		{
-			GameObject o = Blank(name, parent, false);
-			TweenColor t = Add<TweenColor>(o);
-			t.eventReceiver = receiver;
-			t.enabled = false;
-			return o;
+			return Tween<TweenColor>(name, parent, receiver, "", false).gameObject;
 		}
 
 		/// <summary>The message popup, hidden; its yes button reaches the given object.</summary>
@@ -84,6 +80,9 @@ namespace Start
 			menu.popupRate = Blank("popupRate", uiRoot, false);
 			menu.popupLevelUp = Blank("popupLevelUp", uiRoot, false);
 			menu.PanelConnecting = Blank("PanelConnecting", uiRoot, false);
+			Loading loading = Add<Loading>(menu.PanelConnecting);
+			GameObject[] bars = Blanks("bar", 5, menu.PanelConnecting, false);
+			loading.bar1 = bars[0]; loading.bar2 = bars[1]; loading.bar3 = bars[2]; loading.bar4 = bars[3]; loading.bar5 = bars[4];
 			menu.shopItemPrefab = ShopItemPrefab();
 			menu.popupMessage = Popup(uiRoot, menuObject, shopObject).gameObject;
 

@@ -5,18 +5,6 @@ namespace Tests
 {
 	public class MainMenuTests : GameTest
 	{
-		/// <summary>The intro's first start, then the main menu.</summary>
-		void Menu(int width = 320, int height = 480)
-		{
-			Boot(width, height);
-			Host.Wait(4f);
-			Host.Click("IntroScriptObject", "langEnglish");
-			Host.Wait(2f);
-			Assert.Equal("MainMenuNew", Host.Scene);
-		}
-
-		static bool Shown(string name) { return Start.Host.Find(name).activeInHierarchy; }
-
 		[Fact]
 		public void MenuShowsProgressOpensPanelsAndLeadsToTheGames()
 		{
@@ -85,13 +73,15 @@ namespace Tests
 			Menu();
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
+			// the store offers nothing here: no gem packs are listed
+			Assert.Equal(0, Start.Host.Find("shopGrid1").transform.childCount);
 			Assert.Contains("shopItem002/txt-title: shopItem10001", Host.Labels());
-			Host.Click("shopItem002/button-buy");
+			Host.Click("shopGrid2/shopItem002/button-buy");
 			Host.Wait(2f);
 			Assert.Equal(5000, Saved<int>("generalGems"));
 			Assert.Equal(1, Saved<int>("item10001"));
 			Assert.Contains("txtGems: 5000", Host.Labels());
-			Assert.False(Start.Host.Find("shopItem002/button-buy").GetComponent<UIButton>().isEnabled);
+			Assert.False(Start.Host.Find("shopGrid2/shopItem002/button-buy").GetComponent<UIButton>().isEnabled);
 			NoErrors();
 		}
 
@@ -104,10 +94,10 @@ namespace Tests
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
 			// shopItem005 is item 10004 at level 5, shopItem006 item 10005 at level 7
-			Assert.True(Start.Host.Find("shopItem005/button-buy").GetComponent<UIButton>().isEnabled);
-			Assert.False(Start.Host.Find("shopItem006/button-buy").GetComponent<UIButton>().isEnabled);
-			Assert.True(Shown("shopItem006/button-buy/locked"));
-			Host.Click("shopItem006/button-buy");
+			Assert.True(Start.Host.Find("shopGrid2/shopItem005/button-buy").GetComponent<UIButton>().isEnabled);
+			Assert.False(Start.Host.Find("shopGrid2/shopItem006/button-buy").GetComponent<UIButton>().isEnabled);
+			Assert.True(Shown("shopGrid2/shopItem006/button-buy/locked"));
+			Host.Click("shopGrid2/shopItem006/button-buy");
 			Assert.Equal(10000, Saved<int>("generalGems"));
 		}
 
@@ -119,13 +109,28 @@ namespace Tests
 			Host.Load("MainMenuNew");
 			Host.Click("MainMenu", "openShop");
 			Host.Wait(1f);
-			Host.Click("shopItem002/button-buy");
+			Host.Click("shopGrid2/shopItem002/button-buy");
 			Assert.True(Shown("popupNoGems"));
 			Assert.Contains("popupNoGems/txt-gem-amount: x 10000", Host.Labels());
 			Assert.Equal(1000, Saved<int>("generalGems"));
 			Host.Back();
 			Host.Wait(1f);
 			Assert.False(Shown("popupNoGems"));
+		}
+
+		[Fact]
+		public void TheLoadingIndicatorCyclesItsBarsWhileShown()
+		{
+			Menu();
+			GameObject panel = Start.Host.Find("PanelConnecting");
+			panel.SetActive(true);
+			Host.Wait(0.6f);
+			Assert.True(Shown("PanelConnecting/bar0") && Shown("PanelConnecting/bar1") && !Shown("PanelConnecting/bar2"));
+			Host.Wait(1f);
+			Assert.False(Shown("PanelConnecting/bar0"));
+			Host.Wait(0.3f);
+			panel.SetActive(false);
+			Assert.False(Start.Host.Find("PanelConnecting/bar0").activeSelf);
 		}
 
 		[Fact]
