@@ -36,6 +36,13 @@ namespace Start
 			return go;
 		}
 
+		public static UILabel Label(string name, GameObject parent, string text = "", bool active = true)
+		{
+			UILabel l = Add<UILabel>(Blank(name, parent, active));
+			l.text = text;
+			return l;
+		}
+
 		public static T Add<T>(GameObject go) where T : Component { return go.AddComponent<T>(); }
 
 		/// <summary>A button as NGUI has it: clicking sends the method to the target.</summary>

@@ -39,6 +39,30 @@ namespace Start
 			return t;
 		}
 
+		/// <summary>A black overlay whose TweenColor reports to the receiver.</summary>
+		static GameObject Overlay(string name, GameObject parent, GameObject receiver, bool active = true)
+		{
+			return Tween<TweenColor>(name, parent, receiver, "", active).gameObject;
+		}
+
+		static readonly int[] TileTypes = { 1, 2, 3, 4, 5, 6, 7, 20, 30, 40, 41, 50, 51, 60, 61, 70 };
+
+		/// <summary>A marble prefab of the tile pools: plain marbles on layer 10, specials on 11.</summary>
+		static GameObject TilePrefab(int type)
+		{
+			GameObject go = Prefab("marble" + type, false);
+			go.layer = type < 20 ? 10 : 11;
+			Tile tile = Add<Tile>(go);
+			tile.tileType = type;
+			tile.fx = Add<ParticleSystem>(go);
+			Add<BoxCollider>(go).size = new Vector3(40, 40, 1);
+			Add<tk2dSprite>(go).SetSprite("marble" + type);
+			tk2dSpriteAnimator anim = Add<tk2dSpriteAnimator>(go);
+			if (type == 30) { anim.frameCount = GlobalVars.TILE_COLOR_AMOUNT; anim.loop = true; anim.Play("changing"); }
+			Add<Animation>(go).clip = new AnimationClip { name = "TileHighlight", length = 0.5f };
+			return go;
+		}
+
 		static void Build_intro()
 		{
 			GameObject uiRoot = Blank("UI Root");

@@ -5,12 +5,6 @@ namespace Start
 {
 	public static partial class Scenes
 	{
-		/// <summary>A black overlay, hidden, whose TweenColor reports to the receiver.</summary>
-		static GameObject Overlay(string name, GameObject parent, GameObject receiver)
-		{
-			return Tween<TweenColor>(name, parent, receiver, "", false).gameObject;
-		}
-
 		/// <summary>The message popup, hidden; its yes button reaches the given object.</summary>
 		static PopupMessage Popup(GameObject parent, GameObject yesTarget, GameObject shopItemManager)
 		{
@@ -60,9 +54,9 @@ namespace Start
 			menu.Level = levelObject;
 			menu.Missions = missionsObject;
 			menu.shopItemManager = shopObject;
-			menu.blackTransition = Overlay("blackTransition", uiRoot, menuObject);
-			menu.blackWindows = Overlay("blackWindows", uiRoot, menuObject);
-			menu.blackPopups = Overlay("blackPopups", uiRoot, menuObject);
+			menu.blackTransition = Overlay("blackTransition", uiRoot, menuObject, false);
+			menu.blackWindows = Overlay("blackWindows", uiRoot, menuObject, false);
+			menu.blackPopups = Overlay("blackPopups", uiRoot, menuObject, false);
 			menu.PanelShop = Blank("PanelShop", uiRoot, false);
 			menu.PanelStatistics = Blank("PanelStatistics", uiRoot, false);
 			menu.PanelSettings = Blank("PanelSettings", uiRoot, false);

@@ -18,7 +18,6 @@ namespace Start
 	public static partial class Scenes
 	{
 		static readonly string[] MpSeats = { "2_1", "2_2", "4_1", "4_2", "4_3", "4_4" };
-		static readonly int[] TileTypes = { 1, 2, 3, 4, 5, 6, 7, 20, 30, 40, 41, 50, 51, 60, 61, 70 };
 
 		static void Set(object o, string field, object value) { o.GetType().GetField(field).SetValue(o, value); }
 
@@ -36,9 +35,9 @@ namespace Start
 			Button("btnPlay", menu, areaObj, "playClicked");
 			Button("btnHome", menu, areaObj, "homeClicked");
 
-			area.blackTransition = Fader("blackTransition", area.PanelBlackTransition = Blank("PanelBlackTransition", ui), areaObj);
-			area.blackWindows = Fader("blackWindows", area.PanelBlackWindows = Blank("PanelBlackWindows", ui), areaObj);
-			area.blackPopup = Fader("blackPopup", area.PanelBlackPopup = Blank("PanelBlackPopup", ui, false), areaObj);
+			area.blackTransition = Overlay("blackTransition", area.PanelBlackTransition = Blank("PanelBlackTransition", ui), areaObj);
+			area.blackWindows = Overlay("blackWindows", area.PanelBlackWindows = Blank("PanelBlackWindows", ui), areaObj);
+			area.blackPopup = Overlay("blackPopup", area.PanelBlackPopup = Blank("PanelBlackPopup", ui, false), areaObj);
 
 			area.btnPause = Button("btnPause", ui, areaObj, "pauseClicked");
 			area.PanelPause = Blank("PanelPause", ui, false);
@@ -117,30 +116,6 @@ namespace Start
 				Button("btn" + seat + "_Ready", panel, areaObj, "player" + p + "_Ready");
 			}
 			FillBlanks(area, "tileValues");
-		}
-
-		static GameObject Fader(string name, GameObject panel, GameObject receiver)
-		{
-			GameObject b = Blank(name, panel);
-			TweenColor t = Add<TweenColor>(b);
-			t.eventReceiver = receiver;
-			t.enabled = false;
-			return b;
-		}
-
-		static GameObject TilePrefab(int type)
-		{
-			GameObject go = Prefab("marble" + type, false);
-			go.layer = type < 20 ? 10 : 11;
-			Tile tile = Add<Tile>(go);
-			tile.tileType = type;
-			tile.fx = Add<ParticleSystem>(go);
-			Add<BoxCollider>(go).size = new Vector3(40, 40, 1);
-			Add<tk2dSprite>(go).SetSprite("marble" + type);
-			tk2dSpriteAnimator anim = Add<tk2dSpriteAnimator>(go);
-			if (type == 30) { anim.frameCount = GlobalVars.TILE_COLOR_AMOUNT; anim.loop = true; anim.Play("changing"); }
-			Add<Animation>(go);
-			return go;
 		}
 
 		static GameObject Pool(string name, GameObject[] prefabs)

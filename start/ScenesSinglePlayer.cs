@@ -17,38 +17,6 @@ namespace Start
 	{
 		/// <summary>World units of the board: the top-left cell's centre and the cell size.</summary>
 		const float SpLeft = 20f, SpTop = 400f, SpCell = 40f;
-		static readonly int[] SpTileTypes = { 1, 2, 3, 4, 5, 6, 7, 20, 30, 40, 41, 50, 51, 60, 61, 70 };
-
-		static GameObject SinglePlayerTilePrefab(int type)
-		{
-			GameObject go = Prefab("marble" + type, false);
-			go.layer = type < 20 ? 10 : 11;
-			Tile tile = Add<Tile>(go);
-			tile.tileType = type;
-			tile.fx = Add<ParticleSystem>(go);
-			Add<BoxCollider>(go).size = new Vector3(SpCell, SpCell, 1);
-			Add<tk2dSprite>(go).SetSprite("marble" + type);
-			tk2dSpriteAnimator anim = Add<tk2dSpriteAnimator>(go);
-			if (type == 30) { anim.frameCount = GlobalVars.TILE_COLOR_AMOUNT; anim.loop = true; anim.Play("changing"); }
-			Add<Animation>(go).clip = new AnimationClip { name = "TileHighlight", length = 0.5f };
-			return go;
-		}
-
-		static GameObject SpFader(string name, GameObject parent, GameObject receiver, bool active = true)
-		{
-			GameObject b = Blank(name, parent, active);
-			TweenColor t = Add<TweenColor>(b);
-			t.eventReceiver = receiver;
-			t.enabled = false;
-			return b;
-		}
-
-		static UILabel SpLabel(string name, GameObject parent, string text = "", bool active = true)
-		{
-			UILabel l = Add<UILabel>(Blank(name, parent, active));
-			l.text = text;
-			return l;
-		}
 
 		static void Build_1playerNew()
 		{
@@ -76,8 +44,8 @@ namespace Start
 
 			// The tile pool and its prefabs.
 			TilePool pool = Add<TilePool>(area.TilePoolObject = Obj("TilePool"));
-			foreach (int t in SpTileTypes)
-				typeof(TilePool).GetField("tile" + t).SetValue(pool, SinglePlayerTilePrefab(t));
+			foreach (int t in TileTypes)
+				typeof(TilePool).GetField("tile" + t).SetValue(pool, TilePrefab(t));
 
 			// The board: the marbles' parent is placed so their local points are world points.
 			GameObject board = Obj("Board");
@@ -98,9 +66,9 @@ namespace Start
 			// Labels the player reads.
 			area.UIRootObject = ui;
 			GameObject hud = Blank("Hud", ui);
-			area.labelGameScore = SpLabel("labelGameScore", hud, "0000000");
-			area.labelGameTime = SpLabel("labelGameTime", hud);
-			area.labelGameMultiplier = SpLabel("labelGameMultiplier", hud);
+			area.labelGameScore = Label("labelGameScore", hud, "0000000");
+			area.labelGameTime = Label("labelGameTime", hud);
+			area.labelGameMultiplier = Label("labelGameMultiplier", hud);
 			area.labelGameMultiplierGO = area.labelGameMultiplier.gameObject;
 			Add<TweenColor>(area.labelGameMultiplierGO).eventReceiver = areaObj;
 			area.labelGameMultiplierGO.GetComponent<TweenColor>().enabled = false;
@@ -110,12 +78,12 @@ namespace Start
 			Add<TweenColor>(area.barGameTimeForeground).enabled = false;
 			area.labelGameTimeGO = area.labelGameTime.gameObject;
 			area.labelCountdown = Blank("labelCountdown", hud, false);
-			SpLabel("Label", area.labelCountdown);
+			Label("Label", area.labelCountdown);
 			area.btnPause = anims.buttonPause = Button("btnPause", hud, areaObj, "pauseClicked", false);
 			Add<UIButton>(area.btnPause);
-			area.ingameGemLabel = SpLabel("ingameGemLabel", hud).gameObject;
-			area.txtScore = SpLabel("txtScore", hud, "", false).gameObject;
-			area.txtScoreBonus = SpLabel("txtScoreBonus", hud, "", false).gameObject;
+			area.ingameGemLabel = Label("ingameGemLabel", hud).gameObject;
+			area.txtScore = Label("txtScore", hud, "", false).gameObject;
+			area.txtScoreBonus = Label("txtScoreBonus", hud, "", false).gameObject;
 			area.groupGameplayScoretext = Blank("groupGameplayScoretext", hud);
 			area.ingameSpecialModeIcons = Blanks("ingameSpecialModeIcon", 4, hud, false);
 			area.amountScoretextObjects = 4;
@@ -123,14 +91,14 @@ namespace Start
 
 			// The black fades report to the game area; the level-up one to the level.
 			anims.PanelBlackTransition = Blank("PanelBlackTransition", ui);
-			anims.blackTransition = SpFader("blackTransition", anims.PanelBlackTransition, areaObj);
+			anims.blackTransition = Overlay("blackTransition", anims.PanelBlackTransition, areaObj);
 			anims.PanelBlackWindows = tut.PanelBlackWindows = Blank("PanelBlackWindows", ui);
-			anims.blackWindows = SpFader("blackWindows", anims.PanelBlackWindows, areaObj);
+			anims.blackWindows = Overlay("blackWindows", anims.PanelBlackWindows, areaObj);
 			anims.PanelBlackPopup = Blank("PanelBlackPopup", ui, false);
-			anims.blackPopup = SpFader("blackPopup", anims.PanelBlackPopup, areaObj);
+			anims.blackPopup = Overlay("blackPopup", anims.PanelBlackPopup, areaObj);
 			anims.PanelBlackAbovePopup = shop.PanelBlackAbovePopup = Blank("PanelBlackAbovePopup", ui, false);
-			shop.popupBlack = SpFader("popupBlack", shop.PanelBlackAbovePopup, areaObj);
-			level.blackLevelUp = SpFader("blackLevelUp", ui, levelObj, false);
+			shop.popupBlack = Overlay("popupBlack", shop.PanelBlackAbovePopup, areaObj);
+			level.blackLevelUp = Overlay("blackLevelUp", ui, levelObj, false);
 
 			// The menu panels: results, boosts, pause, buy-more-time, tutorial.
 			anims.PanelFirst = Blank("PanelFirst", ui, false);
@@ -139,8 +107,8 @@ namespace Start
 			anims.buttonMissions = Button("btnMissions", anims.PanelFirst, areaObj, "missionsClicked");
 			anims.buttonStats = Button("btnStats", anims.PanelFirst, areaObj, "statisticsClicked");
 			anims.buttonHome = Button("btnHome", anims.PanelFirst, areaObj, "homeClicked");
-			anims.txtGameEndScore = SpLabel("txtGameEndScore", anims.PanelFirst);
-			anims.txtGameEndGems = SpLabel("txtGameEndGems", anims.PanelFirst);
+			anims.txtGameEndScore = Label("txtGameEndScore", anims.PanelFirst);
+			anims.txtGameEndGems = Label("txtGameEndGems", anims.PanelFirst);
 			anims.PanelBoosts = Blank("PanelBoosts", ui, false);
 			anims.buttonPlay = Button("btnPlay", anims.PanelBoosts, areaObj, "playClicked");
 			anims.buttonBack = Button("btnBack", anims.PanelBoosts, areaObj, "backClicked");
@@ -150,14 +118,14 @@ namespace Start
 			{
 				GameObject b = Button("btnBoost" + i, boostRow, boostObj, "toggleBoost" + i);
 				Add<BoxCollider>(b);
-				SpLabel("labelPrice", b);
+				Label("labelPrice", b);
 			}
 			boosts.bigBoost1 = Button("bigBoost1", anims.PanelBoosts, boostObj, "deactivateBoost1");
 			boosts.bigBoost2 = Button("bigBoost2", anims.PanelBoosts, boostObj, "deactivateBoost2");
 			boosts.bigBoost3 = Button("bigBoost3", anims.PanelBoosts, boostObj, "deactivateBoost3");
-			boosts.labelPrice = SpLabel("labelBoostPrice", anims.PanelBoosts, "0").gameObject;
+			boosts.labelPrice = Label("labelBoostPrice", anims.PanelBoosts, "0").gameObject;
 			anims.boostPrice = boosts.labelPrice.GetComponent<UILabel>();
-			boosts.boostDescription = SpLabel("boostDescription", anims.PanelBoosts).gameObject;
+			boosts.boostDescription = Label("boostDescription", anims.PanelBoosts).gameObject;
 			anims.PanelPause = Blank("PanelPause", ui, false);
 			anims.buttonPauseResume = Button("btnResume", anims.PanelPause, areaObj, "pauseResumeClicked");
 			anims.buttonPauseHome = Button("btnPauseHome", anims.PanelPause, areaObj, "pauseMainmenuClicked");
@@ -168,7 +136,7 @@ namespace Start
 			anims.PanelBuyMoreTime = shop.PanelBuyMoreTime = Blank("PanelBuyMoreTime", ui, false);
 			anims.buttonBuyMoreTime = Add<UIButton>(Button("btnBuyMoreTime", anims.PanelBuyMoreTime, areaObj, "buyExtraTimeClicked"));
 			Button("btnCloseBuyMoreTime", anims.PanelBuyMoreTime, areaObj, "closeBuyMoreTimeClicked");
-			anims.labelMoreTimePrice = SpLabel("labelMoreTimePrice", anims.PanelBuyMoreTime);
+			anims.labelMoreTimePrice = Label("labelMoreTimePrice", anims.PanelBuyMoreTime);
 			anims.PanelTutorial = tut.PanelTutorial = Blank("PanelTutorial", ui, false);
 			tut.tutorialColliders = Blank("tutorialColliders", anims.PanelTutorial, false);
 			tut.fullAreaCollider = Button("fullAreaCollider", tut.tutorialColliders, areaObj, "tutorialScreenTapped");
@@ -180,7 +148,7 @@ namespace Start
 
 			// Gems and level, the level-up popup.
 			anims.PanelGemsTopRight = Blank("PanelGemsTopRight", ui);
-			anims.txtGems = SpLabel("txtGems", anims.PanelGemsTopRight);
+			anims.txtGems = Label("txtGems", anims.PanelGemsTopRight);
 			shop.txtGems = anims.txtGems.gameObject;
 			shop.popupNoGems = Blank("popupNoGems", ui, false);
 			GameObject noGemsBuy = Blank("btnNoGemsBuy", shop.popupNoGems);
@@ -197,11 +165,11 @@ namespace Start
 			Add<UIButton>(buy);
 			Add<btnGeneral>(buy);
 			anims.PanelMagicPointsTopLeft = level.PanelMagicPointsTopLeft = Blank("PanelMagicPointsTopLeft", ui);
-			anims.txtCurrentLevel = level.txtCurrentLevel = SpLabel("txtCurrentLevel", anims.PanelMagicPointsTopLeft);
-			anims.txtMagicPoints = level.txtMagicPoints = SpLabel("txtMagicPoints", anims.PanelMagicPointsTopLeft);
+			anims.txtCurrentLevel = level.txtCurrentLevel = Label("txtCurrentLevel", anims.PanelMagicPointsTopLeft);
+			anims.txtMagicPoints = level.txtMagicPoints = Label("txtMagicPoints", anims.PanelMagicPointsTopLeft);
 			anims.SliderMagicPoints = level.SliderMagicPoints = Add<UISlider>(Blank("SliderMagicPoints", anims.PanelMagicPointsTopLeft));
 			level.popupLevelUp = Blank("popupLevelUp", ui, false);
-			level.txtNewLevel = SpLabel("txtNewLevel", level.popupLevelUp).gameObject;
+			level.txtNewLevel = Label("txtNewLevel", level.popupLevelUp).gameObject;
 			Button("btnLevelUpClose", level.popupLevelUp, levelObj, "levelupCloseClicked");
 
 			// The message popup; its yes button is set by the caller.
@@ -225,7 +193,7 @@ namespace Start
 				bg.type = 3;
 				bg.magictrickIndex = i - 1;
 				bg.MissionNumber = Blank("number", row);
-				bg.MissionTxtTarget = SpLabel("txt-target", row);
+				bg.MissionTxtTarget = Label("txt-target", row);
 				typeof(MissionManager).GetField("Mission" + i).SetValue(missions, row);
 				typeof(MissionManager).GetField("Mission" + i + "btnSkip").SetValue(missions, skip);
 				typeof(MissionManager).GetField("Mission" + i + "Checkmark").SetValue(missions, item.checkmark);
