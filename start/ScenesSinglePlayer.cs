@@ -173,12 +173,7 @@ namespace Start
 			Button("btnLevelUpClose", level.popupLevelUp, levelObj, "levelupCloseClicked");
 
 			// The message popup; its yes button is set by the caller.
-			GameObject popup = anims.popupMessage = shop.popupMessage = Blank("popupMessage", ui, false);
-			PopupMessage pm = Add<PopupMessage>(popup);
-			pm.ShopItemManager = shopObj;
-			pm.buttonYes = Button("button-yes", popup, areaObj, "");
-			pm.buttonNo = Button("button-no", popup, popup, "closeClicked");
-			pm.buttonOk = Button("button-ok", popup, popup, "closeClicked");
+			anims.popupMessage = shop.popupMessage = Popup(ui, areaObj, shopObj).gameObject;
 
 			// The mission rows (in the missions panel and in the pause panel).
 			missions.PanelMissions = anims.PanelMissions = Blank("PanelMissions", ui, false);
@@ -205,12 +200,22 @@ namespace Start
 			anims.facebookFriendPrefab = Prefab("facebookFriend");
 			GameObject fbButton = Blank("button-facebook-friend", anims.facebookFriendPrefab);
 			Add<UIButton>(fbButton);
-			Add<btnGeneral>(fbButton);
 			anims.characterProfilePhotos = Enumerable.Range(0, 9).Select(i => new Texture2D(64, 64)).ToArray();
-			anims.gridFacebookFriends = Obj("gridFacebookFriends", anims.PanelFirst);
+			Add<btnGeneral>(fbButton).buttonCheckmark = Blank("checkmark", fbButton, false);
+			anims.panelFacebookFriends = Blank("panelFacebookFriends", anims.PanelFirst);
+			Add<UIDraggablePanel>(anims.panelFacebookFriends);
+			anims.gridFacebookFriends = Obj("gridFacebookFriends", anims.panelFacebookFriends);
 			Add<UIGrid>(anims.gridFacebookFriends);
 			anims.facebookConnectGO = Blank("facebookConnect", anims.PanelFirst);
 			anims.facebookConnectGO.tag = "facebookConnectPrompt";
+
+			// The results' and the level-up popup's share buttons, Facebook connect and the replay.
+			anims.buttonShareFacebook = SocialButton("btnShareFacebook", anims.PanelFirst, 7);
+			anims.buttonShareTwitter = SocialButton("btnShareTwitter", anims.PanelFirst, 8);
+			SocialButton("btnShareFacebookLevelUp", level.popupLevelUp, 9);
+			SocialButton("btnShareTwitterLevelUp", level.popupLevelUp, 11);
+			anims.buttonConnectFacebook = Add<UIButton>(Button("btnConnectFacebook", anims.PanelFirst, areaObj, "facebookConnectClicked")).gameObject;
+			anims.buttonGameEndShareEveryplay = Add<UIButton>(Button("btnReplay", anims.PanelFirst, areaObj, "watchReplayClicked")).gameObject;
 
 			FillBlanks(area, "draggedTile", "draggedTileScript");
 			FillBlanks(anims);
@@ -219,6 +224,19 @@ namespace Start
 			FillBlanks(missions);
 			FillBlanks(level);
 			FillBlanks(boosts);
+		}
+
+		/// <summary>A social button (btnGeneral of the type) with its checkmark and label.</summary>
+		static GameObject SocialButton(string name, GameObject parent, int type)
+		{
+			GameObject b = Blank(name, parent);
+			Add<UIButton>(b);
+			btnGeneral bg = Add<btnGeneral>(b);
+			bg.type = type;
+			bg.clickTarget = b;
+			bg.buttonCheckmark = Blank("checkmark", b, false);
+			bg.buttonLabel = Blank("label", b);
+			return b;
 		}
 
 		/// <summary>The board as rows of marble types (row 0 at the top), with the screen point of
