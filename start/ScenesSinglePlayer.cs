@@ -200,8 +200,8 @@ namespace Start
 			anims.facebookFriendPrefab = Prefab("facebookFriend");
 			GameObject fbButton = Blank("button-facebook-friend", anims.facebookFriendPrefab);
 			Add<UIButton>(fbButton);
-			anims.characterProfilePhotos = Enumerable.Range(0, 9).Select(i => new Texture2D(64, 64)).ToArray();
 			Add<btnGeneral>(fbButton).buttonCheckmark = Blank("checkmark", fbButton, false);
+			anims.characterProfilePhotos = Enumerable.Range(0, 9).Select(i => new Texture2D(64, 64)).ToArray();
 			anims.panelFacebookFriends = Blank("panelFacebookFriends", anims.PanelFirst);
 			Add<UIDraggablePanel>(anims.panelFacebookFriends);
 			anims.gridFacebookFriends = Obj("gridFacebookFriends", anims.panelFacebookFriends);
