@@ -340,6 +340,11 @@ public class AnimationsSinglePlayer : MonoBehaviour
 	
 	public void twitterPostSucceeded(object result)
 	{
+		if(clickedButtonToDisable != null)
+		{
+			clickedButtonToDisable.disableAndShowCheckmark();
+			clickedButtonToDisable = null;
+		}
 	}
 	
 	public void twitterTweetSheetCompletedEvent(bool didSucceed)

@@ -103,9 +103,8 @@ namespace Tests
 			Assert.Equal(score.ToString(), Text("highscore002/group/txt-points"));
 			Assert.Equal("Brag", Text("highscore003/button-facebook-friend/txt-connect"));
 			Assert.Equal("Invite", Text("highscore004/button-facebook-friend/txt-connect"));
-			string[] buttons = { "highscore004/button-facebook-friend", "highscore003/button-facebook-friend", "btnShareFacebook" };
+			string[] buttons = { "highscore004/button-facebook-friend", "highscore003/button-facebook-friend", "btnShareFacebook", "btnShareTwitter" };
 			foreach (string b in buttons) Host.Click(b);
-			Host.Click("btnShareTwitter"); // the game leaves this one enabled
 			Assert.Equal(new[] { "apprequests", "stream.publish", "stream.publish" }, Facebook.dialogs.ConvertAll(d => d.Key));
 			Assert.Equal("fb-dan", Facebook.dialogs[0].Value["to"]);
 			Assert.Equal("fb-cid", Facebook.dialogs[1].Value["to"]);
