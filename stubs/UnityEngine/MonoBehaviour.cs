@@ -81,7 +81,6 @@ namespace UnityEngine
 			object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
 			return StartCoroutineNamed((IEnumerator)m.Invoke(this, args), methodName);
 		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 
 		internal Coroutine StartCoroutineNamed(IEnumerator routine, string methodName)
 		{

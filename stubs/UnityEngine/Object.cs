@@ -161,11 +161,6 @@ namespace UnityEngine
 			}
 		}
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-		public void SetActiveRecursively(bool state)
-		{
-			foreach (Transform c in transform.children.ToArray()) c.gameObject.SetActiveRecursively(state);
-			SetActive(state);
-		}
 
 		public void SetActive(bool value)
 		{
@@ -238,14 +233,6 @@ namespace UnityEngine
 			if (!found && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + method + " has no receiver on " + name);
 		}
-		public void BroadcastMessage(string method) { BroadcastMessage(method, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string method, object value) { BroadcastMessage(method, value, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string method, object value, SendMessageOptions options)
-		{
-			foreach (Transform c in transform.children.ToArray()) c.gameObject.BroadcastMessage(method, value, SendMessageOptions.DontRequireReceiver);
-			if (activeInHierarchy) SendMessage(method, value, SendMessageOptions.DontRequireReceiver);
-		}
-
 		/// <summary>Finds an active object by name, or by a path such as "Parent/Child".</summary>
 		public static GameObject Find(string name)
 		{
@@ -261,11 +248,6 @@ namespace UnityEngine
 				foreach (GameObject g in Engine.AllObjects())
 					if (g.name == name && g.activeInHierarchy) return g;
 			return null;
-		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			return Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
 		}
 	}
 
@@ -292,8 +274,6 @@ namespace UnityEngine
 		public void SendMessage(string method) { owner.SendMessage(method); }
 		public void SendMessage(string method, object value) { owner.SendMessage(method, value); }
 		public void SendMessage(string method, object value, SendMessageOptions options) { owner.SendMessage(method, value, options); }
-		public void BroadcastMessage(string method) { owner.BroadcastMessage(method); }
-		public void BroadcastMessage(string method, object value, SendMessageOptions options) { owner.BroadcastMessage(method, value, options); }
 	}
 
 	public class Behaviour : Component

@@ -48,10 +48,8 @@ namespace UnityEngine
 		public static bool multiTouchEnabled = true;
 
 		public static int touchCount { get { return touches.Count; } }
-		public static Touch[] touchesArray { get { return touches.ToArray(); } }
 		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && mouseDown; }
 		public static bool GetMouseButton(int button) { return button == 0 && mouseHeld; }

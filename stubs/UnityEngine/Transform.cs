@@ -40,8 +40,6 @@ namespace UnityEngine
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
-		public void DetachChildren() { foreach (Transform c in children.ToList()) c.SetParentRaw(null); }
 
 		/// <summary>Finds a child by name or by a path such as "a/b"; on a blank placeholder a missing
 		/// child is made as a blank one.</summary>
@@ -62,7 +60,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
 
 		public Vector3 lossyScale
 		{
@@ -93,6 +90,5 @@ namespace UnityEngine
 		{
 			if (relativeTo == Space.Self) Rotate(euler); else rotation = Quaternion.Euler(euler) * rotation;
 		}
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 	}
 }
