@@ -11,7 +11,7 @@ namespace Start
 	/// The MultiplayerNew scene: GameAreaMultiPlayer + AdScript, the six player boards (each with its
 	/// camera, board corner and the tile pool of its layout), the tile prefabs, and the menu,
 	/// character, pause and black-fade objects whose buttons and tweens reach the game area.
-	/// Each player has its own stretch of world (no two boards overlap); its camera, once
+	/// Each player has its own stretch of world (no two boards overlap; the 2-player seats at one x); its camera, once
 	/// GameAreaMultiPlayer.adjustCameras has moved it, shows that stretch in the player's viewport,
 	/// so a screen point inside the player's area maps onto that player's marbles only.
 	/// </summary>
@@ -73,7 +73,9 @@ namespace Start
 					: p == "4_4" ? new Vector3(-mw / zoom, mh / zoom, 0) : Vector3.zero;
 
 				GameObject po = Obj(seat, two ? area.playArea2Players : area.playArea4Players);
-				po.transform.localPosition = new Vector3(4000 * (k + 1), 0, 0);
+				// The game keeps the two 2-player seats at one x, apart in y only (it takes only
+				// their yDifference); the 4-player seats, which take both, are apart in x.
+				po.transform.localPosition = two ? new Vector3(0, 4000 * (k + 1), 0) : new Vector3(4000 * (k + 1), 0, 0);
 				MultiplayerPlayer mp = Add<MultiplayerPlayer>(po);
 				Set(area, seat, po);
 				mp.player = n;

@@ -11,12 +11,12 @@ namespace Tests
 	{
 		GameAreaMultiPlayer area;
 
-		/// <summary>A board without lines: no two neighbours alike but (0,1) and (1,1), both 4.</summary>
+		/// <summary>A board without lines: no two neighbours alike but (1,1) and (1,2), both 4.</summary>
 		static int[,] Board()
 		{
 			var b = new int[8, 8];
 			for (int x = 0; x < 8; x++) for (int y = 0; y < 8; y++) b[x, y] = (x + 2 * y) % 7 + 1;
-			b[0, 1] = 4;
+			b[1, 2] = 4;
 			return b;
 		}
 
@@ -39,8 +39,8 @@ namespace Tests
 		{
 			StartMatch(Board());
 			Assert.Contains("     x:  244  284  324  364  404  444  484  524", Host.Show());
-			// player 1 pushes marble (1,1) right, away from its twin: a third 4 fills in, the line scores
-			Host.Drag(284, 356, 350, 356);
+			// player 1 pushes marble (1,1) up, away from its twin below: a third 4 fills in, the line scores
+			Host.Drag(284, 356, 284, 406);
 			Host.Wait(2f);
 			Assert.True(area.Player1_Score >= GlobalVars.POINTS_MATCH_3);
 			Assert.Equal(0, area.Player2_Score);
