@@ -31,6 +31,7 @@ namespace Start
 			Servers.Start();
 			try
 			{
+				Servers.SetUpPhone();
 				host.Load(scene);
 				string line;
 				while (!Engine.Quit && (line = Console.ReadLine()) != null)

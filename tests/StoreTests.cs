@@ -8,9 +8,9 @@ namespace Tests
 		public StoreTests()
 		{
 			GoogleIAB.ResetTestState();
-			GoogleIAB.AddTestProduct("com.mysticmarbles.gemdoubler", "Gem Doubler", 1590000);
-			GoogleIAB.AddTestProduct("com.mysticmarbles.gempack1", "10000 Gems", 990000);
-			GoogleIAB.AddTestProduct("com.mysticmarbles.gempack2", "26000 Gems", 2390000);
+			GoogleIAB.AddProduct("com.mysticmarbles.gemdoubler", "Gem Doubler", 1590000);
+			GoogleIAB.AddProduct("com.mysticmarbles.gempack1", "10000 Gems", 990000);
+			GoogleIAB.AddProduct("com.mysticmarbles.gempack2", "26000 Gems", 2390000);
 		}
 
 		[Fact]

@@ -1,6 +1,6 @@
 // Stand-in for Prime31's Google billing plugin (GoogleIAB, GoogleIABManager, GooglePurchase,
-// GoogleSkuInfo): sells only the products a test adds, and answers every purchase unpaid
-// (purchaseFailedEvent) unless a test marked the next one paid. A paid purchase raises
+// GoogleSkuInfo): sells only the products the start (Servers.SetUpPhone) or a test adds, and
+// answers every purchase unpaid (purchaseFailedEvent) unless a test marked the next one paid. A paid purchase raises
 // purchaseCompleteAwaitingVerificationEvent with its data (JSON with productId) and a signature,
 // and is remembered so the game-server stand-in can ask whether the pair was issued paid.
 using System;
@@ -86,13 +86,14 @@ public static class GoogleIAB
 		GoogleIABManager.ConsumePurchaseSucceeded(p);
 	}
 
-	// Test hooks: only a test's own call offers products or makes a purchase paid.
-
-	/// <summary>Offers a product; price in micros (990000 is 0.99).</summary>
-	public static void AddTestProduct(string productId, string title, long priceAmountMicros)
+	/// <summary>Offers a product, as the store lists it for the start or a test; price in micros
+	/// (990000 is 0.99).</summary>
+	public static void AddProduct(string productId, string title, long priceAmountMicros)
 	{
 		products.Add(new GoogleSkuInfo { productId = productId, title = title, priceAmountMicros = priceAmountMicros, price = (priceAmountMicros / 1000000.0).ToString("0.00") });
 	}
+	// Test hook: only a test's own call makes a purchase paid.
+
 	/// <summary>The next purchase, and only that one, is paid.</summary>
 	public static void MarkNextPurchasePaid() { nextPaid = true; }
 	/// <summary>Whether this stand-in issued the (purchaseData, signature) pair for a paid purchase.</summary>
