@@ -137,6 +137,7 @@ namespace Tests
 		public void RatingPromptPassesTheAnswersOn()
 		{
 			Menu();
+			Assert.True(Shown("popupRate")); // the plugin prompts by itself in the menu's first frames
 			UniRate.Answers.Clear();
 			foreach (string answer in new[] { "rateLaterClicked", "rateNoClicked", "rateYesClicked" })
 			{

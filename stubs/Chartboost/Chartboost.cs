@@ -1,6 +1,6 @@
 // Stand-in for the Chartboost ads plugin (Chartboost): interstitials are cached per location and
 // "shown" at once; the end of each show is raised as didFinishInterstitialEvent("close"). Counts
-// the shows and records the tracked events for the tests.
+// the shows and records the tracked events for the tests; logs each show and its end.
 using System;
 using System.Collections.Generic;
 
@@ -23,6 +23,8 @@ public static class Chartboost
 	{
 		if (!cached.Remove(location ?? "")) return;
 		ShownInterstitials++;
+		UnityEngine.Debug.Log("Chartboost: interstitial shown at " + location);
+		UnityEngine.Debug.Log("Chartboost: interstitial ended (close)");
 		didFinishInterstitialEvent?.Invoke("close");
 	}
 	public static void trackEvent(string eventName, double value, Dictionary<string, object> parameters) { TrackedEvents.Add(eventName); }

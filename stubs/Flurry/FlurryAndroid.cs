@@ -1,5 +1,5 @@
 // Stand-in for Prime31's Flurry plugin for Android (FlurryAndroid): sends nothing, records each
-// logged event with its parameters so the tests can read them.
+// logged event with its parameters so the tests can read them, and logs each event's name.
 using System.Collections.Generic;
 
 public static class FlurryAndroid
@@ -15,6 +15,7 @@ public static class FlurryAndroid
 	public static void logEvent(string eventName, Dictionary<string, string> parameters, bool isTimed)
 	{
 		Events.Add(new KeyValuePair<string, Dictionary<string, string>>(eventName, parameters));
+		UnityEngine.Debug.Log("Flurry: event " + eventName);
 	}
 	public static void endTimedEvent(string eventName) { EndedTimedEvents.Add(eventName); }
 }

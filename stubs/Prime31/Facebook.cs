@@ -1,7 +1,7 @@
 // Stand-in for Prime31's Facebook plugin (Facebook, FacebookCombo, FacebookManager, Prime31.HTTPVerb,
 // Prime31.P31Error): login opens a session for the stand-in user the start or a test sets
 // (Facebook.user); graph requests for "me", "me/friends" and known users (Facebook.users) are
-// answered at once; dialogs complete at once and are kept in Facebook.dialogs.
+// answered at once; dialogs complete at once, are kept in Facebook.dialogs and logged.
 using System;
 using System.Collections.Generic;
 using Prime31;
@@ -59,6 +59,7 @@ public static class FacebookCombo
 	{
 		if (!session) { FacebookManager.DialogFailed(new P31Error("No session")); return; }
 		Facebook.dialogs.Add(new KeyValuePair<string, Dictionary<string, string>>(dialogType, options));
+		UnityEngine.Debug.Log("Facebook: dialog " + dialogType + " to " + (options != null && options.TryGetValue("to", out string to) ? to : "the player's own wall"));
 		FacebookManager.DialogCompleted("fbconnect://success?dialog=" + dialogType);
 	}
 }

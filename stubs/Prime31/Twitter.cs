@@ -1,5 +1,5 @@
 // Stand-in for Prime31's Twitter plugin (TwitterCombo, TwitterManager): the login dialog signs in
-// at once as TwitterCombo.username; status updates are kept in TwitterCombo.posts.
+// at once as TwitterCombo.username; status updates are kept in TwitterCombo.posts and logged.
 using System;
 using System.Collections.Generic;
 
@@ -35,6 +35,7 @@ public static class TwitterCombo
 	{
 		if (!loggedIn) { TwitterManager.RequestDidFail("Not logged in"); return; }
 		posts.Add(status);
+		UnityEngine.Debug.Log("Twitter: status posted: " + status);
 		TwitterManager.RequestDidFinish(status);
 	}
 }

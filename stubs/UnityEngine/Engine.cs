@@ -30,7 +30,11 @@ namespace UnityEngine
 		/// <summary>Clears every object and all engine state (a fresh player).</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in objects.Where(o => !o.destroyed && o.transform.parent == null).ToList()) DestroyNow(go);
+			// Objects a script makes while being torn down (a plugin's singleton fetched in OnDisable)
+			// go too, in a second round.
+			List<GameObject> live;
+			while ((live = objects.Where(o => !o.destroyed && o.transform.parent == null).ToList()).Count > 0)
+				foreach (GameObject go in live) DestroyNow(go);
 			objects.Clear(); behaviours.Clear(); pendingDestroy.Clear(); Errors.Clear();
 			pendingLevel = null; loading = false; Quit = false;
 			Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll();
