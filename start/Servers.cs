@@ -14,14 +14,15 @@ namespace Start
 		public static void Stop() { GameServer.Stop(); }
 
 		/// <summary>What a phone and its store hold for a run from the start: a Facebook user signed in
-		/// to the stand-in with two friends, Sam, who already plays (on the game server, with progress
+		/// to the stand-in with two friends (each with a blank picture the game server serves), Sam, who already plays (on the game server, with progress
 		/// and a high score), and Kim, who does not; and the five products the game asks the store for.
 		/// A purchase still answers unpaid.</summary>
 		public static void SetUpPhone()
 		{
-			Facebook.user = new FacebookUser { id = "fb-alex", firstName = "Alex", friends = { "fb-sam", "fb-kim" } };
+			string picture = GlobalVars.SERVER_URL + "picture";
+			Facebook.user = new FacebookUser { id = "fb-alex", firstName = "Alex", pictureUrl = picture, friends = { "fb-sam", "fb-kim" } };
 			foreach (string name in new[] { "Sam", "Kim" })
-				Facebook.users["fb-" + name.ToLower()] = new FacebookUser { id = "fb-" + name.ToLower(), firstName = name, friends = { "fb-alex" } };
+				Facebook.users["fb-" + name.ToLower()] = new FacebookUser { id = "fb-" + name.ToLower(), firstName = name, pictureUrl = picture, friends = { "fb-alex" } };
 			using (var http = new HttpClient())
 			{
 				var form = new FormUrlEncodedContent(new Dictionary<string, string> {

@@ -19,9 +19,10 @@ namespace Tests
 			GameServer.Stop(); // a fresh server
 			Servers.Start();
 			Forget();
-			Facebook.user = new FacebookUser { id = "fb-ann", firstName = "Ann", friends = { "fb-bob", "fb-cid", "fb-dan" } };
+			string picture = GlobalVars.SERVER_URL + "picture";
+			Facebook.user = new FacebookUser { id = "fb-ann", firstName = "Ann", pictureUrl = picture, friends = { "fb-bob", "fb-cid", "fb-dan" } };
 			foreach (string n in new[] { "Bob", "Cid", "Dan" })
-				Facebook.users["fb-" + n.ToLower()] = new FacebookUser { id = "fb-" + n.ToLower(), firstName = n, friends = { "fb-ann" } };
+				Facebook.users["fb-" + n.ToLower()] = new FacebookUser { id = "fb-" + n.ToLower(), firstName = n, pictureUrl = picture, friends = { "fb-ann" } };
 		}
 
 		/// <summary>Clears what the Facebook and Twitter stand-ins keep across tests.</summary>
@@ -103,6 +104,8 @@ namespace Tests
 			Assert.Equal(score.ToString(), Text("highscore002/group/txt-points"));
 			Assert.Equal("Brag", Text("highscore003/button-facebook-friend/txt-connect"));
 			Assert.Equal("Invite", Text("highscore004/button-facebook-friend/txt-connect"));
+			Assert.Equal("Dan", Text("highscore004/txt-name")); // named when the picture loads
+			Assert.Equal(GlobalVars.SERVER_URL + "picture", Host.Find("highscore004/profile-picture").GetComponent<UITexture>().material.mainTexture.name);
 			string[] buttons = { "highscore004/button-facebook-friend", "highscore003/button-facebook-friend", "btnShareFacebook", "btnShareTwitter" };
 			foreach (string b in buttons) Host.Click(b);
 			Assert.Equal(new[] { "apprequests", "stream.publish", "stream.publish" }, Facebook.dialogs.ConvertAll(d => d.Key));

@@ -1,6 +1,7 @@
 // Stand-in for the game's own server (GlobalVars.SERVER_URL): HTTP on 127.0.0.1 at an ephemeral
 // port, keeping players, their progress, scores and friends in memory. ServerHandler POSTs forms
-// to user, leaderboard, score and receipt and gets JSON back.
+// to user, leaderboard, score and receipt and gets JSON back; a GET of picture answers a blank
+// placeholder picture (1x1, transparent PNG), for the stand-in Facebook users' photos.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,6 +27,7 @@ public static class GameServer
 	static readonly object gate = new object();
 	static readonly List<Player> players = new List<Player>();
 	static readonly HashSet<(string, string)> usedReceipts = new HashSet<(string, string)>();
+	static readonly byte[] blankPicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAAC0lEQVR4nGNgAAIAAAUAAXpeqz8AAAAASUVORK5CYII=");
 	static HttpListener listener;
 
 	/// <summary>The (purchaseData, signature) pairs the billing stand-in issued as paid.</summary>
@@ -86,12 +88,18 @@ public static class GameServer
 			int eq = pair.IndexOf('=');
 			form[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : WebUtility.UrlDecode(pair.Substring(eq + 1));
 		}
+		string path = ctx.Request.Url.AbsolutePath.Trim('/');
+		if (path == "picture") { Write(ctx, "image/png", blankPicture); return; }
 		object reply;
-		try { lock (gate) reply = Route(ctx.Request.Url.AbsolutePath.Trim('/'), form); }
+		try { lock (gate) reply = Route(path, form); }
 		catch (Exception e) { ctx.Response.StatusCode = 400; reply = new Dictionary<string, object> { { "error", e.Message } }; }
 		if (reply == null) { ctx.Response.StatusCode = 404; reply = new Dictionary<string, object> { { "error", "not found" } }; }
-		byte[] bytes = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply));
-		ctx.Response.ContentType = "application/json";
+		Write(ctx, "application/json", Encoding.UTF8.GetBytes(JsonSerializer.Serialize(reply)));
+	}
+
+	static void Write(HttpListenerContext ctx, string contentType, byte[] bytes)
+	{
+		ctx.Response.ContentType = contentType;
 		try { ctx.Response.OutputStream.Write(bytes, 0, bytes.Length); ctx.Response.Close(); } catch (Exception) { }
 	}
 

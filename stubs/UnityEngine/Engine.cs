@@ -243,7 +243,7 @@ namespace UnityEngine
 		{
 			while (!co.done)
 			{
-				if (co.stack.Count == 0) { co.done = true; return; }
+				if (co.stack.Count == 0) { co.done = true; ResumeWaiting(co); return; }
 				IEnumerator top = co.stack.Peek();
 				bool more;
 				try { more = top.MoveNext(); }
@@ -258,6 +258,14 @@ namespace UnityEngine
 				if (y is Coroutine inner && inner.done) continue;
 				return;
 			}
+		}
+
+		/// <summary>As in Unity, a coroutine that yielded another goes on in the frame that one ends.</summary>
+		static void ResumeWaiting(Coroutine ended)
+		{
+			foreach (MonoBehaviour mb in behaviours.Where(b => !b.destroyed).ToList())
+				foreach (Coroutine co in mb.coroutines.Where(c => !c.done && c.waitingFor == ended).ToList())
+					Advance(co);
 		}
 
 		internal static object Guard(Func<object> call)
