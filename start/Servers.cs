@@ -14,9 +14,9 @@ namespace Start
 		public static void Stop() { GameServer.Stop(); }
 
 		/// <summary>What a phone and its store hold for a run from the start: a Facebook user signed in
-		/// to the stand-in with two friends (each with a blank picture the game server serves), Sam, who already plays (on the game server, with progress
-		/// and a high score), and Kim, who does not; and the five products the game asks the store for.
-		/// A purchase still answers unpaid.</summary>
+		/// to the stand-in with two friends, Sam, who already plays (on the game server, with progress
+		/// and a high score), and Kim, who does not, all three with a blank picture the game server
+		/// serves; and the five products the game asks the store for. A purchase still answers unpaid.</summary>
 		public static void SetUpPhone()
 		{
 			string picture = GlobalVars.SERVER_URL + "picture";
