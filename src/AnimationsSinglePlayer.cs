@@ -303,20 +303,19 @@ public class AnimationsSinglePlayer : MonoBehaviour
 		if(screenshot.height > screenshot.width)
 		{
 			maxSize = screenshot.width;
-			// Takes a square whose side is the shorter dimension, offset by (longer - side - 1).
-			// For a 100x160 screenshot that gives a side of 100 and a start of 59, so rows 59 to
-			// 158 are copied.
-			startPixel = screenshot.height - maxSize - 1;
+			// Takes the centred square whose side is the shorter dimension. For a 100x160
+			// screenshot that gives a side of 100 and a start of 30, so rows 30 to 129 are copied.
+			startPixel = (screenshot.height - maxSize) / 2;
 		}
 		else
 		{
 			maxSize = screenshot.height;
-			startPixel = screenshot.width - maxSize - 1;
+			startPixel = (screenshot.width - maxSize) / 2;
 		}
 		
-		// GetPixels takes (x, y, width, height), so startPixel is used as the y offset in both
-		// branches.
-		Color[] pixels2 = screenshot.GetPixels(0, startPixel, maxSize, maxSize);
+		// GetPixels takes (x, y, width, height): startPixel is the y offset of a portrait
+		// screenshot and the x offset of a square or landscape one.
+		Color[] pixels2 = screenshot.height > screenshot.width ? screenshot.GetPixels(0, startPixel, maxSize, maxSize) : screenshot.GetPixels(startPixel, 0, maxSize, maxSize);
 		Texture2D playerImage = new Texture2D(maxSize, maxSize);
 		playerImage.SetPixels(pixels2);
 		playerImage.Apply();

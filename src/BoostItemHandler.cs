@@ -227,11 +227,11 @@ public class BoostItemHandler : MonoBehaviour
 		// stop
 		if (selectedBoost1 == 2 || selectedBoost2 == 2 || selectedBoost3 == 2) {
 			
-			if (selectedBoost1 == 1) {
+			if (selectedBoost1 == 2) {
 				boost1Used = true;
-			} else if (selectedBoost2 == 1) {
+			} else if (selectedBoost2 == 2) {
 				boost2Used = true;
-			} else if (selectedBoost3 == 1) {
+			} else if (selectedBoost3 == 2) {
 				boost3Used = true;
 			}
 		}
@@ -239,11 +239,11 @@ public class BoostItemHandler : MonoBehaviour
 		// three
 		if (selectedBoost1 == 3 || selectedBoost2 == 3 || selectedBoost3 == 3) {
 			
-			if (selectedBoost1 == 1) {
+			if (selectedBoost1 == 3) {
 				boost1Used = true;
-			} else if (selectedBoost2 == 1) {
+			} else if (selectedBoost2 == 3) {
 				boost2Used = true;
-			} else if (selectedBoost3 == 1) {
+			} else if (selectedBoost3 == 3) {
 				boost3Used = true;
 			}
 		}

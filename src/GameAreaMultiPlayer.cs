@@ -644,9 +644,8 @@ public class GameAreaMultiPlayer : MonoBehaviour {
     /// </summary>
     public void pauseClicked() {
         AudioController.PauseAll();
-        // Assigning sleepTimeout to itself leaves the current value unchanged. Only unPause sets
-        // NeverSleep.
-        Screen.sleepTimeout = Screen.sleepTimeout;
+        // The system sleep setting holds while paused; unPause sets NeverSleep again.
+        Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
         if (players == 2) {
             _scriptMultiplayerPlayer2_1.StopTileSuggestion();

@@ -3238,30 +3238,30 @@ public class GameAreaSinglePlayer : MonoBehaviour {
 			
 		} else if (pos[3] == 61) {
 			// Horizontal clears the three full columns pos[0]-1 to pos[0]+1, and vertical clears
-			// three full rows. The indexes pos[0]±1 or pos[1]±1 must exist on the board.
+			// three full rows; a line beyond the board's edge is left out.
 			if (pos[2] == 1) { //HORIZONTAL
-				for (int i = (pos[0] - 1); i < (pos[0] + 2); i++) {
+				for (int i = Mathf.Max(pos[0] - 1, 0); i < Mathf.Min(pos[0] + 2, tilesX); i++) {
 					for (int j = 0; j < tilesY; j++) {
 						deleteTiles[i,j] = tileValues[i,j];
 						tiles[i,j].GetComponent<Tile>().deleteTile();
 						fxTiles[i,j] = true;
 					}
 				}
-				createSpecialFX(pos[0] - 1, pos[1], 61, true, true, false, false);
+				if (pos[0] > 0) createSpecialFX(pos[0] - 1, pos[1], 61, true, true, false, false);
 				createSpecialFX(pos[0], pos[1], 61, true, true, false, false);
-				createSpecialFX(pos[0] + 1, pos[1], 61, true, true, false, false);
+				if (pos[0] < (tilesX - 1)) createSpecialFX(pos[0] + 1, pos[1], 61, true, true, false, false);
 				
 			} else { //VERTICAL
-				for (int i = (pos[1] - 1); i < (pos[1] + 2); i++) {
+				for (int i = Mathf.Max(pos[1] - 1, 0); i < Mathf.Min(pos[1] + 2, tilesY); i++) {
 					for (int j = 0; j < tilesX; j++) {
 						deleteTiles[j,i] = tileValues[j,i];
 						tiles[j,i].GetComponent<Tile>().deleteTile();
 						fxTiles[j,i] = true;
 					}
 				}
-				createSpecialFX(pos[0], pos[1] - 1, 61, false, false, true, true);
+				if (pos[1] > 0) createSpecialFX(pos[0], pos[1] - 1, 61, false, false, true, true);
 				createSpecialFX(pos[0], pos[1], 61, false, false, true, true);
-				createSpecialFX(pos[0], pos[1] + 1, 61, false, false, true, true);
+				if (pos[1] < (tilesY - 1)) createSpecialFX(pos[0], pos[1] + 1, 61, false, false, true, true);
 			}
 			
 			// 24 is three full lines of 8 tiles.

@@ -597,9 +597,8 @@ public class LevelManager : MonoBehaviour {
 			
 			yield return new WaitForSeconds(0.5f);
 
-			// The slider denominator is the next level's cumulative limit, not its span, so the
-			// bar fraction reflects that total.
-			yield return StartCoroutine(magicpointCounter(startMagicPoints, endMagicPoints, getLevelLimit(this.generalLevel + 1), this.txtMagicPoints, this.SliderMagicPoints));
+			// The slider denominator is the new level's span, as in initProgressBar.
+			yield return StartCoroutine(magicpointCounter(startMagicPoints, endMagicPoints, getLevelLimit(this.generalLevel + 1) - getLevelLimit(this.generalLevel), this.txtMagicPoints, this.SliderMagicPoints));
 		}
 
 		if(shouldContinueGameEndAnimations == true){
@@ -611,6 +610,10 @@ public class LevelManager : MonoBehaviour {
 			StartCoroutine(_scriptAnimationsSinglePlayer.animEndGameContinued());
 		}else if(_scriptMissionManager.MissionWindowIsOpen == true){
 			StartCoroutine(_scriptMissionManager.LoadNewMissions());
+		}else{
+			this.SliderButton.isEnabled = true;
+			this.AddGemsButton.isEnabled = true;
+			_scriptMissionManager.loadActiveMissions(true);
 		}
 	}
 }

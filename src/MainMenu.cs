@@ -380,6 +380,7 @@ public class MainMenu : MonoBehaviour
 	        if (popupMessage.GetComponent<PopupMessage>().getDeletingData() || popupMessage.GetComponent<PopupMessage>().getErrorWww())
             { 
                 popupMessage.GetComponent<PopupMessage>().closeClicked();
+                if (activeView == 10) activeView = 0;
             } 
             else if (_scriptShopItemManager.getPopupNoGemsOpen())
             { 
@@ -768,10 +769,8 @@ public class MainMenu : MonoBehaviour
         flurryParams.Add ("Gems", _scriptShopItemManager.generalGems.ToString ());
         Plugin.sendFlurry ("FB_Connect", flurryParams);
 	    
-	    // && binds tighter than ||, so this reads (not logging in and no stored id) or (session
-	    // invalid but an id is stored). The second branch ignores loggingIn, so a repeated tap can
-	    // start another login while one is pending.
-	    if(!loggingIn && !_scriptServerHandler.hasFacebookId() || !_scriptServerHandler.isFacebookSessionValid() && _scriptServerHandler.hasFacebookId())
+	    // Not logging in, and either no stored id or an invalid session with an id stored.
+	    if(!loggingIn && (!_scriptServerHandler.hasFacebookId() || !_scriptServerHandler.isFacebookSessionValid() && _scriptServerHandler.hasFacebookId()))
 	    {
 	        loggingIn = true;
 	        labelConnecting.key = "Syncing";

@@ -437,6 +437,7 @@ public class MultiplayerPlayer : MonoBehaviour
 				// gameEndChecks cancelled Countdown, so it is scheduled again below after the
 				// timed modes end.
 				specialDoublePointsActive 		= false;	
+				specialDoublePointsMultiplier 	= 1;
 				specialDoublePointsTimeLeft		= 0;
 					
 				specialBombModeActive 			= false;		

@@ -25,6 +25,14 @@ namespace Tests
 			Assert.Contains("popupMessage/txt-title: titleMultiplayerNotAvailable", Host.Labels());
 			Host.Click("popupMessage/button-yes");
 			Assert.False(Shown("popupMessage"));
+			Host.Click("MainMenu", "multiplayerClicked");
+			Host.Back(); // the back key closes the popup too, and the panels open again
+			Assert.False(Shown("popupMessage"));
+			Host.Click("MainMenu", "openShop");
+			Host.Wait(1f);
+			Assert.True(Shown("PanelShop"));
+			Host.Back();
+			Host.Wait(1f);
 			Host.Click("MainMenu", "playClicked");
 			Host.Wait(2f);
 			Assert.Equal("1playerNew", Host.Scene);

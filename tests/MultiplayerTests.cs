@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -10,6 +11,8 @@ namespace Tests
 	public class MultiplayerTests : GameTest
 	{
 		GameAreaMultiPlayer area;
+		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.NonPublic;
+		static void Set(object o, string field, object value) { o.GetType().GetField(field, Flags).SetValue(o, value); }
 
 		/// <summary>A board without lines: no two neighbours alike but (1,1) and (1,2), both 4.</summary>
 		static int[,] Board()
@@ -58,10 +61,16 @@ namespace Tests
 		public void ATiedRoundGoesToExtraTimeAndTheHigherScoreThenWins()
 		{
 			StartMatch(Board());
+			// player 1 has double points from a question mark when the time runs out
+			var p1 = GameObject.Find("Player2_1").GetComponent<MultiplayerPlayer>();
+			Set(p1, "specialDoublePointsActive", true);
+			Set(p1, "specialDoublePointsMultiplier", 2);
+			Set(p1, "specialDoublePointsTimeLeft", 60);
 			Host.Wait(36f);
 			Assert.Equal(0, area.Player1_RoundWins + area.Player2_RoundWins);
 			Assert.Equal(GameAreaMultiPlayer.STATE_GAMEPLAY, area.gameState);
 			Assert.True(area.playtime <= 10);
+			Assert.Equal(1, typeof(MultiplayerPlayer).GetField("specialDoublePointsMultiplier", Flags).GetValue(p1)); // extra time ends the mode
 			area.increaseScore(2, 30);
 			Host.Wait(15f);
 			Assert.Equal(1, area.Player2_RoundWins);

@@ -173,6 +173,8 @@ namespace Tests
 			Host.Click("btnResume");
 			Host.Wait(1f);
 			Assert.Equal(1, Area.gameState);
+			// a line-mode marble on the left edge goes off at the end
+			Get<GameObject[,]>(Area, "tiles")[0, 4].GetComponent<Tile>().tileType = Board[0, 4] = 60;
 			for (int i = 0; i < 70 && Area.gameState != 7; i++) Host.Wait(1f);
 			Assert.Equal(7, Area.gameState); // more time offered
 			Host.Click("btnCloseBuyMoreTime");
@@ -286,6 +288,26 @@ namespace Tests
 			Host.Wait(15f);
 			Assert.Equal(10000 + GlobalVars.MISSIONSET_REWARD_GEMS[0], Saved<int>("generalGems"));
 			Assert.Equal((ulong)GlobalVars.MISSIONSET_REWARD_MAGICPOINTS[0], Saved<ulong>("stats1PM2Total"));
+			NoErrors();
+		}
+
+		[Fact]
+		public void ALevelUpFromAMissionSetCarriesTheSurplusOntoTheNewBar()
+		{
+			Start(true);
+			ES2.Save(900UL, "stats1PM2Total");
+			Host.Load("1playerNew");
+			Host.Wait(2f);
+			LevelManager level = Host.Find("Level").GetComponent<LevelManager>();
+			MissionManager missions = Host.Find("Missions").GetComponent<MissionManager>();
+			for (int m = 1; m <= 3; m++) missions.completeMission(m, true, false);
+			WaitFor(() => Host.Find("popupLevelUp").activeSelf, 30);
+			Host.Click("btnLevelUpClose");
+			Host.Wait(3f);
+			Assert.Equal(2, level.generalLevel);
+			// 900 + 300 points: 200 past level 2's border, of the 9000 that level spans
+			Assert.Equal((float)Math.Round(200f / 9000f, 3), level.SliderMagicPoints.sliderValue);
+			Assert.True(level.SliderButton.isEnabled && level.AddGemsButton.isEnabled);
 			NoErrors();
 		}
 
